@@ -1,0 +1,33 @@
+namespace Weltador.Cloud.Scripting {
+	public class StorageResultSetReference : StorageReference {
+		protected int mRow;
+		public int Row {
+			get {
+				return mRow;
+			}
+			set {
+				mRow = value;
+			}
+		}
+
+		protected int mCol;
+		public int Col {
+			get {
+				return mCol;
+			}
+			set {
+				mCol = value;
+			}
+		}
+
+		public StorageResultSetReference(string name, string target, int row, int col) : base(name, target) {
+			mRow = row;
+			mCol = col;
+		}
+
+		public override string ToScript(bool debugOutput) {
+			string s = "@" + mTarget + "[" + mRow + ", " + mCol + "] " + mName;
+			return s;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Weltador.Cloud.Scripting
+{
+   interface ICloudScript
+   {
+      string ToScript(bool debugOutput);
+   }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Weltador.Cloud.Scripting.Execution
+{
+    public class ExecutionAbortException : Exception
+    {
+        public ExecutionAbortException() { }
+    }
+
+}
