@@ -1,0 +1,6 @@
+#!/usr/bin/env bash
+# Builds the solution and runs every test (tests/), with the stand-ins the tests need.
+set -e
+cd "$(dirname "$0")/.."
+dotnet build WeltadorCloudUplink.slnx
+dotnet test tests/Weltador.Tests.csproj --no-build
