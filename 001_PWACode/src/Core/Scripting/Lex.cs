@@ -94,6 +94,52 @@ namespace Weltador.Cloud.Scripting {
       public const string LEX_DATAROW_TERMINATOR = "\x00ff";
       public const int TOK_DATAROW_TERMINATOR = -47;
 
+      // Names the parser reads the tokens under (not prefixed TOK_: TokenToLexeme finds lexemes through TOK_/LEX_).
+      public const int TOKEN_EOF = 0;
+      public const int TOKEN_TRANSACTION = TOK_TRANSACTION;
+      public const int TOKEN_MSGID = TOK_NAME;
+      public const int TOKEN_OBRACE = '{';
+      public const int TOKEN_CBRACE = '}';
+      public const int TOKEN_OBRACKET = '(';
+      public const int TOKEN_CBRACKET = ')';
+      public const int TOKEN_COMMA = ',';
+      public const int TOKEN_SEMICOLON = ';';
+      public const int TOKEN_COLONSEP = TOK_TYPE_SEPARATOR;
+      public const int TOKEN_QDATA = TOK_QUOTED_LITERAL;
+      public const int TOKEN_REMOTE_METHOD = TOK_CALL;
+      public const int TOKEN_ACTIVITY_INTERFACE = TOK_ACT_INTERFACE;
+      public const int TOKEN_ACTIVITY_OPERATION = TOK_ACT_OPERATION;
+      public const int TOKEN_DATAROW = TOK_REQUEST_BODY;
+      public const int TOKEN_RESPONSEBODY = TOK_RESPONSE_BODY;
+      public const int TOKEN_DATAROW_TERMINATOR = TOK_DATAROW_TERMINATOR;
+      public const int TOKEN_TYPE_Number = TOK_PLSQL_NUMBER;
+      public const int TOKEN_TYPE_UnicodeString = TOK_PLSQL_VARCHAR2;
+      public const int TOKEN_TYPE_Date = TOK_PLSQL_DATE;
+      public const int TOKEN_TYPE_Blob = TOK_PLSQL_BLOB;
+      public const int STG_NUMBERLITERAL = TOK_PLSQL_NUMBER;
+      public const int STG_STRINGLITERAL = TOK_PLSQL_VARCHAR2;
+      public const int STG_DATELITERAL = TOK_PLSQL_DATE;
+      public const int STG_BINARYLITERAL = TOK_PLSQL_BLOB;
+      public const int STG_SUBRESULT = TOK_RESULTS;
+      public const int STRING = TOK_NAME;
+      public const int OPEN_BRACE = '{';
+      public const int CLOSE_BRACE = '}';
+      public const int RUN_AS = TOK_RUN_AS;
+      public const int CLIENT_LOCALE = TOK_CLIENT_LOCALE;
+      public const int SERVER_BLOCK = TOK_SERVER_BLOCK;
+      public const int SERVER_EXCEPTION = TOK_SERVER_EXCEP;
+      public const int SERVER_ACTIVITY = TOK_SERVER_ACT;
+      public const int SERVER_METHODCALL = TOK_SERVER_METHOD;
+      public const int SERVER_SELECT = TOK_SERVER_SELECT;
+      public const int SERVER_AUTHENTICATE = TOK_SERVER_AUTH;
+      public const int SERVER_AUTH_USER = TOK_AUTH_USER;
+      public const int SERVER_AUTH_TOKEN = TOK_AUTH_TOKEN;
+      public const int SERVER_AUTH_MESSAGE = TOK_AUTH_MESSAGE;
+      public const int SERVER_AUTH_STATUS = TOK_AUTH_STATUS;
+      public const int SERVER_AUTH_PENDING = TOK_STATUS_PENDING;
+      public const int SERVER_AUTH_OK = TOK_STATUS_OK;
+      public const int SERVER_AUTH_FAILED = TOK_STATUS_FAILED;
+
 		// class attributes
 		protected string mScript;
       protected int mPos;

@@ -101,7 +101,7 @@ namespace Weltador.Cloud.Scripting
 			auth.ExpectToken(lex, Lex.SERVER_AUTH_USER);
 
 			int nextToken = lex.GetNextToken();
-			if (nextToken == Lex.STG_STRINGLITERAL)
+			if (nextToken == Lex.TOKEN_QDATA)
 				auth.mAuthUser = ScriptUtils.UrlDecode(ScriptUtils.LitFromQuotedLit(lex.Value));
 			else
 				auth.mAuthUser = ScriptUtils.UrlDecode(lex.Value);
@@ -112,8 +112,8 @@ namespace Weltador.Cloud.Scripting
 
 			// AuthMessage
 			auth.ExpectToken(lex, Lex.SERVER_AUTH_MESSAGE);
-			auth.ExpectToken(lex, Lex.STG_STRINGLITERAL);
-			auth.mAuthMessage = ScriptUtils.UrlDecode(lex.Value);
+			auth.ExpectToken(lex, Lex.TOKEN_QDATA);
+			auth.mAuthMessage = ScriptUtils.UrlDecode(ScriptUtils.LitFromQuotedLit(lex.Value));
 
 			// AuthStatus
 			auth.ExpectToken(lex, Lex.SERVER_AUTH_STATUS);
@@ -124,7 +124,7 @@ namespace Weltador.Cloud.Scripting
             nextToken = lex.GetNextToken();
             if (nextToken == OriginatorToken)
             {
-                auth.ExpectToken(lex, Lex.STG_STRINGLITERAL);
+                auth.ExpectToken(lex, Lex.TOKEN_QDATA);
                 auth.mOriginator = ScriptUtils.UrlDecode(ScriptUtils.LitFromQuotedLit(lex.Value));
                 nextToken = lex.GetNextToken();
             }

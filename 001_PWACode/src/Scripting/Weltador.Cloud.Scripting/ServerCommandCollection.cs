@@ -103,7 +103,7 @@ namespace Weltador.Cloud.Scripting
 			transaction.ExpectToken(lex, Lex.RUN_AS);
 			nextToken = lex.GetNextToken();
 
-			if (nextToken == Lex.STG_STRINGLITERAL)
+			if (nextToken == Lex.TOKEN_QDATA)
 				transaction.RunAs = ScriptUtils.UrlDecode(ScriptUtils.LitFromQuotedLit(lex.Value));
 			else 
 				transaction.RunAs = ScriptUtils.UrlDecode(lex.Value);
@@ -112,7 +112,7 @@ namespace Weltador.Cloud.Scripting
 			transaction.ExpectToken(lex, Lex.CLIENT_LOCALE);
 
 			//locale
-			transaction.ExpectToken(lex, Lex.STG_STRINGLITERAL);
+			transaction.ExpectToken(lex, Lex.TOKEN_QDATA);
             string locale = lex.Value.Substring(1, lex.Value.Length - 2);
 			transaction.ClientLocale = ScriptUtils.UrlDecode(locale);
 			
