@@ -20,13 +20,6 @@ namespace Weltador.Fnd.Data
 		BinaryAttribute
 	}
 
-	public enum FndBindVariableDirection
-	{
-		IN,
-		OUT,
-		INOUT
-	}
-
 	public abstract class FndAttribute
 	{
 		protected object mValue;
@@ -123,24 +116,6 @@ namespace Weltador.Fnd.Data
 		{
 			return mValue as byte[];
 		}
-	}
-
-	public class FndBindVariable
-	{
-		private FndBindVariableDirection mDirection;
-		private string mName;
-		private FndAttribute mValue;
-
-		public FndBindVariable(FndBindVariableDirection direction, string name, FndAttribute value)
-		{
-			mDirection = direction;
-			mName = name;
-			mValue = value;
-		}
-
-		public FndBindVariableDirection Direction { get { return mDirection; } }
-		public string Name { get { return mName; } }
-		public FndAttribute Value { get { return mValue; } set { mValue = value; } }
 	}
 
 	/// <summary>
