@@ -67,7 +67,10 @@ namespace Weltador.Cloud.ObjectModel
     {
         APPS75 = 0,
         APPS8,
-        APPS9
+        APPS9,
+        ClientFNDBAS,
+        FND155Database,
+        Foundation1_5_x
     }
 
     public interface INamedConfiguration

@@ -926,10 +926,10 @@ namespace Weltador.Cloud.ObjectModel
             ServerCommandCollection answer = ExecuteServerCommands(transaction);
 
             doNewServerMethod = answer[doNewServerMethod.Name] as ServerMethod;
-            doNewServerMethod.GetParameter(0, ref info);
-            doNewServerMethod.GetParameter(1, ref objId);
-            doNewServerMethod.GetParameter(2, ref objVersion);
-            doNewServerMethod.GetParameter(3, ref attributeString);
+            doNewServerMethod.GetParameter(0, out info);
+            doNewServerMethod.GetParameter(1, out objId);
+            doNewServerMethod.GetParameter(2, out objVersion);
+            doNewServerMethod.GetParameter(3, out attributeString);
         }
 
         protected void DoModify(string packageName, out string info, string objId, ref string objVersion, ref string attributeString)
@@ -950,9 +950,9 @@ namespace Weltador.Cloud.ObjectModel
 
             answer = ExecuteServerCommands(transaction);
             doModifyServerMethod = answer[doModifyServerMethod.Name] as ServerMethod;
-            doModifyServerMethod.GetParameter(0, ref info);
-            doModifyServerMethod.GetParameter(2, ref objVersion);
-            doModifyServerMethod.GetParameter(3, ref attributeString);
+            doModifyServerMethod.GetParameter(0, out info);
+            doModifyServerMethod.GetParameter(2, out objVersion);
+            doModifyServerMethod.GetParameter(3, out attributeString);
         }
         protected String DoRemove(string packageName, string objId, string objVersion)
         {
@@ -972,7 +972,7 @@ namespace Weltador.Cloud.ObjectModel
 
             answer = ExecuteServerCommands(transaction);
             doRemoveServerMethod = answer[doRemoveServerMethod.Name] as ServerMethod;
-            doRemoveServerMethod.GetParameter(0, ref info);
+            doRemoveServerMethod.GetParameter(0, out info);
             return info;
         }
 

@@ -1,0 +1,14 @@
+namespace Weltador.Cloud.ObjectModel
+{
+    public class Pair<TFirst, TSecond>
+    {
+        public Pair(TFirst first, TSecond second)
+        {
+            First = first;
+            Second = second;
+        }
+
+        public TFirst First { get; set; }
+        public TSecond Second { get; set; }
+    }
+}
