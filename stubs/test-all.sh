@@ -3,4 +3,6 @@
 set -e
 cd "$(dirname "$0")/.."
 dotnet build WeltadorCloudUplink.slnx
+bash stubs/mariadb/start.sh
+trap 'bash stubs/mariadb/stop.sh' EXIT
 dotnet test tests/Weltador.Tests.csproj --no-build

@@ -81,7 +81,7 @@ namespace Weltador.Cloud.Scripting.Execution
                 String message = String.Format("ExecuteAuthentication.CryptographicException: {0}.", ce.Message + (ce.InnerException != null ? ", InnerException; " + ce.InnerException.Message : ""));
                 Trace.TraceError(message);
                 mAuth.AuthMessage = message;
-                mAuth.AuthStatus = ServerAuthentication.Status.AuthenticationFailed;
+                mAuth.AuthStatus = ServerAuthentication.Status.Failed;
                 return;
             }
             catch (FormatException fe)
@@ -89,7 +89,7 @@ namespace Weltador.Cloud.Scripting.Execution
                 String message = String.Format("ExecuteAuthentication.FormatException: {0}.", fe.Message + (fe.InnerException != null ? ", InnerException; " + fe.InnerException.Message : ""));
                 Trace.TraceError(message);
                 mAuth.AuthMessage = message;
-                mAuth.AuthStatus = ServerAuthentication.Status.AuthenticationFailed;
+                mAuth.AuthStatus = ServerAuthentication.Status.Failed;
                 return;
             }
 
@@ -154,7 +154,7 @@ namespace Weltador.Cloud.Scripting.Execution
             {
                 Trace.TraceError("FndSystemException: " + systemEx.Message + (systemEx.InnerException != null ? systemEx.InnerException.Message : ""));
                 mAuth.AuthMessage = FormatExceptionMessage(systemEx);
-                mAuth.AuthStatus = ServerAuthentication.Status.AuthenticationFailed;
+                mAuth.AuthStatus = ServerAuthentication.Status.Failed;
                 
                 exception = systemEx.GetBaseException();
                 if (exception == null)
@@ -174,7 +174,7 @@ namespace Weltador.Cloud.Scripting.Execution
             if (result != null)
             {
                 // All OK
-                mAuth.AuthStatus = ServerAuthentication.Status.Ok;
+                mAuth.AuthStatus = ServerAuthentication.Status.OK;
                 mAuth.AuthMessage = null;
 
                 ec.SetTemplateConnection(mAuth.AuthUser, conn);
@@ -182,7 +182,7 @@ namespace Weltador.Cloud.Scripting.Execution
             }
             else
             {
-                mAuth.AuthStatus = ServerAuthentication.Status.AuthenticationFailed;
+                mAuth.AuthStatus = ServerAuthentication.Status.Failed;
                 if (exception != null && exception.Message != null)
                 {
                     mAuth.AuthMessage = exception.Message.Replace("\r", "");
@@ -246,7 +246,7 @@ namespace Weltador.Cloud.Scripting.Execution
                         if (seed.Equals(mAuth.AuthToken))
                         {    
                             mAuth.AuthMessage = Properties.Resources.AUTHENTICATION_REQUIRED;
-                            mAuth.AuthStatus = ServerAuthentication.Status.AuthenticationFailed;
+                            mAuth.AuthStatus = ServerAuthentication.Status.Failed;
                             throw new FndSecurityException(mAuth.AuthMessage);
                         }
                     }

@@ -62,7 +62,7 @@ namespace Weltador.Cloud.Scripting.Execution
             {
                 Trace.TraceError(e.Message);
 
-                AddServerException(ec, ServerException.StatusType.Internal, "Uplink failed to connect to WELTADOR Application.");
+                AddServerException(ec, ServerException.StatusType.System, "Uplink failed to connect to WELTADOR Application.");
 
                 //Signal through ExecutionAbortException that all execution should be stopped and that exceptions should be returned to the caller of the server.
                 throw new ExecutionAbortException();
@@ -71,7 +71,7 @@ namespace Weltador.Cloud.Scripting.Execution
             {
                 Trace.TraceError(e.Message);
 
-                AddServerException(ec, ServerException.StatusType.Internal, FormatExceptionMessage(e));
+                AddServerException(ec, ServerException.StatusType.System, FormatExceptionMessage(e));
 
                 //Signal through ExecutionAbortException that all execution should be stopped and that exceptions should be returned to the caller of the server.
                 throw new ExecutionAbortException();
@@ -84,18 +84,18 @@ namespace Weltador.Cloud.Scripting.Execution
                 {
                     Trace.TraceError(baseException.Message);
                     ec.AuthenticationFailed();
-                    AddServerException(ec, ServerException.StatusType.AuthenticationFailed, FormatExceptionMessage(baseException));
+                    AddServerException(ec, ServerException.StatusType.Security, FormatExceptionMessage(baseException));
                 }
                 else if (sysException.InnerException != null && sysException.InnerException.Message.Contains("javax.ejb.EJBAccessException"))
                 {
                     Trace.TraceError(baseException.Message);
                     ec.AuthenticationFailed();
-                    AddServerException(ec, ServerException.StatusType.AuthenticationFailed, FormatExceptionMessage(sysException));
+                    AddServerException(ec, ServerException.StatusType.Security, FormatExceptionMessage(sysException));
                 }
                 else
                 {
                     Trace.TraceError(sysException.Message);
-                    AddServerException(ec, ServerException.StatusType.Internal, FormatExceptionMessage(sysException));
+                    AddServerException(ec, ServerException.StatusType.System, FormatExceptionMessage(sysException));
                 }
 
                 //Signal through ExecutionAbortException that all execution should be stopped and that exceptions should be returned to the caller of the server.
@@ -105,7 +105,7 @@ namespace Weltador.Cloud.Scripting.Execution
             {
                 Trace.TraceError(securityException.Message);
                 ec.AuthenticationFailed();
-                AddServerException(ec, ServerException.StatusType.AuthenticationFailed, FormatExceptionMessage(securityException));
+                AddServerException(ec, ServerException.StatusType.Security, FormatExceptionMessage(securityException));
             }
             catch (Exception e)
             {
@@ -113,7 +113,7 @@ namespace Weltador.Cloud.Scripting.Execution
 
                 Trace.TraceError(message);
 
-                AddServerException(ec, ServerException.StatusType.Unknown, message);
+                AddServerException(ec, ServerException.StatusType.General, message);
 
                 //Signal through ExecutionAbortException that all execution should be stopped and that exceptions should be returned to the caller of the server.
                 throw new ExecutionAbortException();
