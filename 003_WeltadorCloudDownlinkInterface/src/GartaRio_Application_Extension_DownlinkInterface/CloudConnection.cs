@@ -198,6 +198,7 @@ namespace Weltador.Cloud.Downlink.Interface
                 else
                 {
                     string itasContainer = (itasCertificate.PrivateKey as System.Security.Cryptography.ICspAsymmetricAlgorithm).CspKeyContainerInfo.KeyContainerName;
+                    if (String.IsNullOrEmpty(itasContainer)) itasContainer = itasCertificate.Thumbprint; // Mono hands out a copy of the store's key, without its container: the machine container named by the thumbprint (stubs/make-cloud-keys.sh)
                     if (String.IsNullOrEmpty(itasContainer))
                     {
                         throw new System.InvalidOperationException(Properties.Resources.ERROR_ITAS_CERTIFICATE);
