@@ -21,10 +21,17 @@ fi
 mariadbd --no-defaults --datadir="$DATA" --user="$(id -un)" --socket="$SOCK" --pid-file="$RUN/mariadb.pid" \
   --port="$PORT" --bind-address=127.0.0.1 --skip-name-resolve --sql-mode=ORACLE \
   --log-error="$RUN/mariadb.log" >/dev/null 2>&1 </dev/null &
+PID=$!
 for i in $(seq 1 60); do
   mariadb-admin --no-defaults --socket="$SOCK" -uroot ping >/dev/null 2>&1 && break
+  kill -0 "$PID" 2>/dev/null || break
   sleep 0.5
 done
+if ! mariadb-admin --no-defaults --socket="$SOCK" -uroot ping >/dev/null 2>&1; then
+  echo "MariaDB did not start (port $PORT taken?); see $RUN/mariadb.log:" >&2
+  tail -5 "$RUN/mariadb.log" >&2
+  exit 1
+fi
 mariadb --no-defaults --socket="$SOCK" -uroot <<SQL
 CREATE DATABASE IF NOT EXISTS weltador;
 CREATE USER IF NOT EXISTS 'weltador'@'%' IDENTIFIED BY 'weltador';
