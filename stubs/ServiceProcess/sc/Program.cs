@@ -11,6 +11,19 @@ namespace ServiceControl
     {
         static int Main(string[] args)
         {
+            try
+            {
+                return Run(args);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
+        }
+
+        static int Run(string[] args)
+        {
             string command = args.Length > 0 ? args[0] : "";
             if (command == "create" && args.Length >= 3)
             {
