@@ -61,11 +61,11 @@ namespace Weltador.Tests
 			return Transaction(User, new ServerBase[] { auth }.Concat(calls).ToArray());
 		}
 
-		static ServerCommandCollection Run(ServerCommandCollection t)
+		static ServerCommandCollection Run(ServerCommandCollection t, string appServerUrl = null)
 		{
 			ServerCommandCollection commands = new Parser().ParseScript(t.ToScript(false), Version);
-			ExecutionContext ec = new ExecutionContext(commands.RunAs, commands.ClientLocale, KeyContainer, AppServerUrl,
-				commands, ApplicationVersion.APPS9);
+			ExecutionContext ec = new ExecutionContext(commands.RunAs, commands.ClientLocale, KeyContainer,
+				appServerUrl ?? AppServerUrl, commands, ApplicationVersion.APPS9);
 			try
 			{
 				ExecutorFactory.CreateFromServerCall(commands).TryExecute(ec);
@@ -109,6 +109,21 @@ namespace Weltador.Tests
 			ServerAuthentication blocked = (ServerAuthentication)again.ServerCalls[0];
 			Assert.Equal(ServerAuthentication.Status.Failed, blocked.AuthStatus);
 			Assert.Equal("User validation required", blocked.AuthMessage);
+		}
+
+		[Fact]
+		public void ExecutionUnreachableApplicationServerAbortsWithConnectFailure()
+		{
+			ServerSelect select = new ServerSelect("Goose");
+			select.Statement = "select 'goose' from dual";
+
+			ServerCommandCollection answer = Run(Authenticated(select), "http://127.0.0.1:1/weltador");
+
+			Assert.Equal(ServerAuthentication.Status.Failed, ((ServerAuthentication)answer.ServerCalls[0]).AuthStatus);
+			ServerException e = Exceptions(answer).First();
+			Assert.Equal(ServerException.StatusType.System, e.Status);
+			Assert.Equal("Uplink failed to connect to WELTADOR Application.", e.Message);
+			Assert.Equal(0, ((ServerSelect)answer["Goose"]).ResultSet.RowCount);
 		}
 
 		[Fact]
@@ -259,6 +274,25 @@ namespace Weltador.Tests
 			FndDataRow response = ((ServerActivity)answer["GetOrder"]).ResponseBody;
 			Assert.Equal(12.5, ((FndNumberAttribute)response["AMOUNT"]).GetValue(0));
 			Assert.Equal("Open", ((FndTextAttribute)response["STATE"]).GetValue());
+		}
+
+		[Fact]
+		public void ExecutionAccessDeniedIsASecurityExceptionAndDropsTheUsersConnection()
+		{
+			ServerSelect denied = new ServerSelect("Denied");
+			denied.Statement = "select User from mysql.user";
+			ServerSelect after = new ServerSelect("After");
+			after.Statement = "select 'goose' from dual";
+
+			ServerException[] e = Exceptions(Run(Authenticated(denied, after)));
+
+			Assert.Equal(2, e.Length);
+			Assert.Equal(ServerException.StatusType.Security, e[0].Status);
+			Assert.Equal("Denied", e[0].ExceptionIn);
+			Assert.Contains("SELECT command denied to user 'weltador'", e[0].Message);
+			Assert.Equal(ServerException.StatusType.Security, e[1].Status);
+			Assert.Equal("After", e[1].ExceptionIn);
+			Assert.Equal("User validation required", e[1].Message);
 		}
 
 		[Fact]
