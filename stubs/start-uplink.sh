@@ -11,14 +11,13 @@ cd "$(dirname "$0")/.."
 ROOT="$PWD"
 KEYS_DIR=/tmp/weltador-cloud-keys
 dotnet build -v q 005_ConsoleApplication/WeltadorCloudUplinkServer.csproj >/dev/null
-dotnet build -v q stubs/CloudStandIn/CloudStandIn.csproj >/dev/null
 bash stubs/mariadb/start.sh
 bash stubs/make-cloud-keys.sh DEMO WeltadorUplinkKey "$KEYS_DIR"
 if ! (exec 3<>/dev/tcp/127.0.0.1/8095) 2>/dev/null; then
-    mono stubs/CloudStandIn/bin/Debug/net48/CloudStandIn.exe -keys "$KEYS_DIR" -port 8095 >/tmp/weltador-cloud-standin.log 2>&1 &
+    bash stubs/CloudStandIn/run.sh 8095 "$KEYS_DIR" >/tmp/weltador-cloud-standin.log 2>&1 &
     CLOUD_PID=$!
     trap 'kill $CLOUD_PID 2>/dev/null' EXIT
-    for i in $(seq 1 40); do (exec 3<>/dev/tcp/127.0.0.1/8095) 2>/dev/null && break; sleep 0.25; done
+    for i in $(seq 1 240); do (exec 3<>/dev/tcp/127.0.0.1/8095) 2>/dev/null && break; sleep 0.25; done
     echo "WELTADOR Cloud stand-in running on 127.0.0.1:8095 (log /tmp/weltador-cloud-standin.log)"
 fi
 cd bin/programs
