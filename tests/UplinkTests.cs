@@ -72,8 +72,10 @@ namespace Weltador.Tests
     }
 
     /// <summary>
-    /// The console uplink (WeltadorCloudUplinkServer.exe in bin/programs) as a user starts it.
+    /// The console uplink (WeltadorCloudUplinkServer.exe in bin/programs) as a user starts it. In the Downlink tests'
+    /// (implicit) collection, so that the two runs of stubs/make-cloud-keys.sh do not both make the ITAS certificate.
     /// </summary>
+    [Collection("Test collection for Weltador.Tests.DownlinkTests")]
     public class UplinkConsoleTests : IClassFixture<UplinkCloudFixture>
     {
         private static readonly string Programs = Path.Combine(UplinkCloudFixture.Root, "bin", "programs");
