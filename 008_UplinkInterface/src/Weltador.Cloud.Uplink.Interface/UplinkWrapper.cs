@@ -38,6 +38,7 @@ namespace Weltador.Cloud.Uplink.Interface
 
             if (WebOperationContext.Current != null)
                 WebOperationContext.Current.OutgoingResponse.ContentType = "text/plain; charset=utf-8";
+            commands.CustomerUplinkVersion = mUplinkVersion;
             return new MemoryStream(Encoding.UTF8.GetBytes(commands.ToScript(false)));
         }
     }
