@@ -13,6 +13,7 @@ namespace Weltador.Tests
 		// Before 4.7.4583 a data row ends with a tab, from then on with 0xFF.
 		public const string OldUplink = "4.6.0";
 		public const string NewUplink = "4.13.5806";
+		public const string NextMajorUplink = "5.0.0";
 
 		static ServerCommandCollection BuildTransaction(string version)
 		{
@@ -27,7 +28,7 @@ namespace Weltador.Tests
 			t.AddServerCall(auth);
 
 			ServerSelect select = new ServerSelect("Orders");
-			select.Statement = "select ID, NAME from ORDERS where STATE = :state";
+			select.Statement = "select ID, NAME, SELECTED_BY from ORDERS where STATE = :state";
 			select.PageSize = 5;
 			select.Page = 2;
 			select.SetBindVariable("state", "Open");
@@ -87,11 +88,11 @@ namespace Weltador.Tests
 			Assert.Equal("c2VjcmV0", auth.AuthToken);
 			Assert.Equal("Wrong password: try again", auth.AuthMessage);
 			Assert.Equal(ServerAuthentication.Status.Failed, auth.AuthStatus);
-			if (version == NewUplink)
+			if (version != OldUplink)
 				Assert.Equal("Cloud app", auth.Originator);
 
 			ServerSelect select = (ServerSelect)parsed["Orders"];
-			Assert.Equal("select ID, NAME from ORDERS where STATE = :state", select.Statement.Trim());
+			Assert.Equal("select ID, NAME, SELECTED_BY from ORDERS where STATE = :state", select.Statement.Trim());
 			Assert.Equal(5, select.PageSize);
 			Assert.Equal(2, select.Page);
 			StorageNamedLiteral bind = (StorageNamedLiteral)select.BindVariables.Single().Storage;
@@ -149,10 +150,12 @@ namespace Weltador.Tests
 		[Theory]
 		[InlineData(OldUplink)]
 		[InlineData(NewUplink)]
+		[InlineData(NextMajorUplink)]
 		public void TransactionSurvivesWritingAndParsingFromStringAndStream(string version)
 		{
 			string script = BuildTransaction(version).ToScript(false);
-			Assert.Equal(version == NewUplink, script.Contains("\u00ff"));
+			Assert.Equal(version != OldUplink, script.Contains("\u00ff"));
+			Assert.Contains("RunAs \"APP+USER\"", script);
 
 			AssertSameTransaction(new Parser().ParseScript(script, version), version);
 			using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(script)))
@@ -174,6 +177,20 @@ namespace Weltador.Tests
 			Assert.IsType(expected, e);
 			Assert.Equal("It failed", e.Message);
 			Assert.Equal("Orders", e.Source);
+		}
+
+		[Fact]
+		public void ResultSetColumnsAddedForChildSelectsAreCountedWithTheirType()
+		{
+			FndDataTable table = new FndDataTable();
+			table.Columns.Add(new FndDataColumn("ID", FndAttributeType.NumberAttribute));
+			ServerResultSet rs = ServerResultSet.CreateFrom(table);
+
+			rs.AddColumn("Lines");
+			rs.AddColumn("Notes");
+
+			Assert.Equal(3, rs.ColumnCount);
+			Assert.Equal(typeof(ServerResultSet), rs.GetColumnType(rs.GetColumnIndex("Notes")));
 		}
 
 		[Fact]

@@ -18,7 +18,7 @@ namespace Weltador.Cloud.Scripting
       public string Statement
       {
          get { return mStatement; }
-         set { mStatement = Regex.Replace(Regex.Replace(value, @"^[ \t]*--[^\n]*\n", string.Empty, RegexOptions.Multiline), @"select[ \t]*", "select ", RegexOptions.IgnoreCase).Replace(System.Environment.NewLine, " "); }
+         set { mStatement = Regex.Replace(Regex.Replace(value, @"^[ \t]*--[^\n]*\n", string.Empty, RegexOptions.Multiline), @"\bselect\b[ \t]*", "select ", RegexOptions.IgnoreCase).Replace(System.Environment.NewLine, " "); }
       }
 
       public int PageSize

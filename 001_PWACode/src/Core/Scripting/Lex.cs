@@ -172,7 +172,7 @@ namespace Weltador.Cloud.Scripting {
 
       public bool UseDataRowTerminator {
          get {
-            return (mCustomerUplinkVersionMajor >= 4 && mCustomerUplinkVersionMinor >= 7 & mCustomerUplinkVersionBuild >= 4583);
+            return (mCustomerUplinkVersionMajor > 4 || (mCustomerUplinkVersionMajor == 4 && (mCustomerUplinkVersionMinor > 7 || (mCustomerUplinkVersionMinor == 7 && mCustomerUplinkVersionBuild >= 4583))));
          }
       }
 

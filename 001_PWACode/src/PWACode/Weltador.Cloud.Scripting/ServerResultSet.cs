@@ -206,7 +206,7 @@ namespace Weltador.Cloud.Scripting
 				{
 					if (col == null)
 					{
-						sw.Write("\"\"");
+						sw.Write(space + "\"\"");
 					}
 					else if (col is ServerResultSet)
 					{
@@ -328,6 +328,7 @@ namespace Weltador.Cloud.Scripting
 			var i = mColumnNames.Count;
 			mColumnNames[name] = i;
 			mColumnTypes.Add(typeof (ServerResultSet));
+			mColumnCount++;
 		}
 		
 		public void Clear()

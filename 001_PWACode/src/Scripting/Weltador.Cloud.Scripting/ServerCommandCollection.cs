@@ -166,7 +166,7 @@ namespace Weltador.Cloud.Scripting
 		/// <returns></returns>
 		public override string ToScript(bool debugOutput)
 		{
-            bool newParse = (mCustomerUplinkVersionMajor >= 4 && mCustomerUplinkVersionMinor >= 4);
+            bool newParse = (mCustomerUplinkVersionMajor > 4 || (mCustomerUplinkVersionMajor == 4 && mCustomerUplinkVersionMinor >= 4));
 
             string script;
             script  = "ServerTransaction " + mName + "\n";
