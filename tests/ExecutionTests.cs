@@ -97,6 +97,28 @@ namespace Weltador.Tests
 		}
 
 		[Fact]
+		public void ExecutionLoginsOfOneUserAtTheSameTimeShareItsPooledConnection()
+		{
+			for (int i = 0; i < 500; i++)
+			{
+				ExecutionContext ec = new ExecutionContext(User, "en-US", KeyContainer, AppServerUrl + "?login=" + i, null);
+				System.Threading.Barrier together = new System.Threading.Barrier(8);
+				Exception failure = null;
+				System.Threading.Thread[] logins = Enumerable.Range(0, 8).Select(n => new System.Threading.Thread(() =>
+				{
+					together.SignalAndWait();
+					try { ec.SetTemplateConnection(User, new Weltador.Fnd.AccessProvider.FndConnection(true)); }
+					catch (Exception e) { failure = e; }
+				})).ToArray();
+				foreach (System.Threading.Thread login in logins)
+					login.Start();
+				foreach (System.Threading.Thread login in logins)
+					login.Join();
+				Assert.Null(failure);
+			}
+		}
+
+		[Fact]
 		public void ExecutionWrongPasswordFailsWithTheServersMessageAndTheSameTokenIsThenBlocked()
 		{
 			string token = Token("not the password");

@@ -199,65 +199,74 @@ namespace Weltador.Cloud.Scripting.Execution
         #region Handling of brute force protection
         private void RegisterFailedAuthenticationRequest(String key)
         {
-            if (!string.IsNullOrEmpty(mAuth.AuthToken))
+            lock (mAuthenticationFailureCache)
             {
-                FailedAuthenticationList failureRequests = null;
-                mAuthenticationFailureCache.TryGetValue(key, out failureRequests);
-                if (failureRequests == null)
+                if (!string.IsNullOrEmpty(mAuth.AuthToken))
                 {
-                    failureRequests = new FailedAuthenticationList();
-                    mAuthenticationFailureCache.Add(key, failureRequests);
-                }
+                    FailedAuthenticationList failureRequests = null;
+                    mAuthenticationFailureCache.TryGetValue(key, out failureRequests);
+                    if (failureRequests == null)
+                    {
+                        failureRequests = new FailedAuthenticationList();
+                        mAuthenticationFailureCache.Add(key, failureRequests);
+                    }
 
-                failureRequests.AddSeed(mAuth.Originator, mAuth.AuthToken);
+                    failureRequests.AddSeed(mAuth.Originator, mAuth.AuthToken);
+                }
             }
         }
         private void RegisterSuccessfulAuthenticationRequest(String key)
         {
-            if (mAuthenticationFailureCache.ContainsKey(key))
+            lock (mAuthenticationFailureCache)
             {
-                try
+                if (mAuthenticationFailureCache.ContainsKey(key))
                 {
-                    mAuthenticationFailureCache.Remove(key);
-                }
-                catch (Exception)
-                {
+                    try
+                    {
+                        mAuthenticationFailureCache.Remove(key);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
         }
         
         private void CheckIfAuthenticationIsBlocked(String key)
         {
-            if (!string.IsNullOrEmpty(mAuth.AuthToken))
+            lock (mAuthenticationFailureCache)
             {
-                FailedAuthenticationList failureRequests = null;
-
-                mAuthenticationFailureCache.TryGetValue(key, out failureRequests);
-                if (failureRequests != null)
+                if (!string.IsNullOrEmpty(mAuth.AuthToken))
                 {
-                    if (failureRequests.isValid())
+                    FailedAuthenticationList failureRequests = null;
+
+                    mAuthenticationFailureCache.TryGetValue(key, out failureRequests);
+                    if (failureRequests != null)
                     {
-                        string seed = failureRequests.GetSeed(mAuth.Originator);
-                        if (seed == null)
+                        if (failureRequests.isValid())
                         {
-                            failureRequests.AddSeed(mAuth.Originator, mAuth.AuthToken);
-                            seed = mAuth.AuthToken;
+                            string seed = failureRequests.GetSeed(mAuth.Originator);
+                            if (seed == null)
+                            {
+                                failureRequests.AddSeed(mAuth.Originator, mAuth.AuthToken);
+                                seed = mAuth.AuthToken;
+                            }
+                            if (seed.Equals(mAuth.AuthToken))
+                            {    
+                                mAuth.AuthMessage = Properties.Resources.AUTHENTICATION_REQUIRED;
+                                mAuth.AuthStatus = ServerAuthentication.Status.Failed;
+                                throw new FndSecurityException(mAuth.AuthMessage);
+                            }
                         }
-                        if (seed.Equals(mAuth.AuthToken))
-                        {    
-                            mAuth.AuthMessage = Properties.Resources.AUTHENTICATION_REQUIRED;
-                            mAuth.AuthStatus = ServerAuthentication.Status.Failed;
-                            throw new FndSecurityException(mAuth.AuthMessage);
-                        }
-                    }
-                    else
-                    {
-                        try
+                        else
                         {
-                            mAuthenticationFailureCache.Remove(key);
-                        }
-                        catch (Exception)
-                        {
+                            try
+                            {
+                                mAuthenticationFailureCache.Remove(key);
+                            }
+                            catch (Exception)
+                            {
+                            }
                         }
                     }
                 }

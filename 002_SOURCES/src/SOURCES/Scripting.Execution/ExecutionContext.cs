@@ -66,18 +66,18 @@ namespace Weltador.Cloud.Scripting.Execution
             PooledConnection pc;
             String key = FormatConnectionKey(user);
 
-            if (mConnectionPool.ContainsKey(key))
+            lock (mConnectionPool)
             {
-                pc = mConnectionPool[key];
-                lock (pc)
+                if (mConnectionPool.ContainsKey(key))
                 {
-                    pc.fndConnection = conn;
-                    pc.isInUse = false;
+                    pc = mConnectionPool[key];
+                    lock (pc)
+                    {
+                        pc.fndConnection = conn;
+                        pc.isInUse = false;
+                    }
                 }
-            }
-            else
-            {
-                lock (mConnectionPool)
+                else
                 {
                     pc = new PooledConnection();
                     pc.fndConnection = conn;
@@ -93,11 +93,15 @@ namespace Weltador.Cloud.Scripting.Execution
         internal FndConnection GetPooledConnection()
         {
             String key = FormatConnectionKey(mUser);
+            PooledConnection pc;
 
-            if (!mConnectionPool.ContainsKey(key))
-                throw new FndSecurityException(Properties.Resources.AUTHENTICATION_REQUIRED);
+            lock (mConnectionPool)
+            {
+                if (!mConnectionPool.ContainsKey(key))
+                    throw new FndSecurityException(Properties.Resources.AUTHENTICATION_REQUIRED);
 
-            PooledConnection pc = mConnectionPool[key];
+                pc = mConnectionPool[key];
+            }
 
             if (!pc.isInUse)
             {
@@ -125,18 +129,21 @@ namespace Weltador.Cloud.Scripting.Execution
         internal void ReleasePooledConnection(FndConnection conn)
         {
             String key = FormatConnectionKey(mUser);
-            if (mConnectionPool.ContainsKey(key))
+            lock (mConnectionPool)
             {
-                PooledConnection pc = mConnectionPool[key];
-                if (pc != null && pc.isInUse)
+                if (mConnectionPool.ContainsKey(key))
                 {
-                    lock (pc)
+                    PooledConnection pc = mConnectionPool[key];
+                    if (pc != null && pc.isInUse)
                     {
-                        pc.isInUse = false;
-                        pc.fndConnection = conn;
+                        lock (pc)
+                        {
+                            pc.isInUse = false;
+                            pc.fndConnection = conn;
+                        }
                     }
                 }
-             }
+            }
         }
 
         /// <summary>
