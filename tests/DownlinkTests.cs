@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.ServiceModel;
+using System.ServiceModel.Web;
 using System.Text;
 using System.Threading;
 using Weltador.Cloud.Downlink.Interface;
@@ -22,6 +24,30 @@ namespace Weltador.Tests
 
         [Field]
         public byte[] Data { get; set; }
+    }
+
+    [ServiceContract]
+    public interface IDownlinkFailingService
+    {
+        [OperationContract]
+        [WebInvoke(Method = "POST", UriTemplate = "fail")]
+        Stream Fail(Stream request);
+    }
+
+    /// <summary>A Cloud service whose operation fails unexpectedly and reports it with WebOperationUtils.</summary>
+    public class DownlinkFailingService : IDownlinkFailingService
+    {
+        public Stream Fail(Stream request)
+        {
+            try
+            {
+                throw new InvalidOperationException("Order store offline", new IOException("/srv/orders/db unreadable"));
+            }
+            catch (Exception e)
+            {
+                return WebOperationUtils.ReturnErrorStream(e);
+            }
+        }
     }
 
     /// <summary>
@@ -180,6 +206,38 @@ namespace Weltador.Tests
             Assert.NotEqual(firstSession, connection.SessionID);
             Assert.Contains("401 X-WELTADORCloud-AuthorizationError: AccessTokenExpired", mCloud.Log);
             Assert.Equal(logins + 1, Count(mCloud.Log, "AuthenticationDummy -> 200"));
+        }
+
+        [Fact]
+        public void DownlinkUnexpectedServerErrorReachesTheCallerAsItsMessageOnly()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            WebServiceHost host = new WebServiceHost(typeof(DownlinkFailingService), new Uri(url));
+            host.AddServiceEndpoint(typeof(IDownlinkFailingService), new WebHttpBinding(), "");
+            host.Open();
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url + "fail");
+                request.Method = "POST";
+                request.ContentType = "text/plain";
+                using (Stream body = request.GetRequestStream())
+                    body.Write(new byte[] { 1 }, 0, 1);
+                WebException failed = Assert.Throws<WebException>(() => request.GetResponse());
+                string answer = new StreamReader(failed.Response.GetResponseStream()).ReadToEnd();
+
+                Exception error = WebOperationUtils.TransformException(failed);
+                Assert.IsType<CloudInternalServerException>(error);
+                Assert.Equal("Order store offline", error.Message);
+                Assert.DoesNotContain("/srv/orders", answer);
+                Assert.DoesNotContain("Stack Trace", answer);
+            }
+            finally
+            {
+                host.Close();
+            }
         }
 
         private static int Count(string text, string what)

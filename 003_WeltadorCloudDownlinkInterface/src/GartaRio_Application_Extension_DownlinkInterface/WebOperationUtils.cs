@@ -173,8 +173,9 @@ namespace Weltador.Cloud.Downlink.Interface
                 }
                 else
                 {
-                    var message = FormatExceptionMessage(e);
-                    return AddCloudInternalServerErrorHeader(new CloudInternalServerException(message));
+                    // The details stay in the server's trace; the caller gets the message only.
+                    Trace.TraceError(FormatExceptionMessage(e));
+                    return AddCloudInternalServerErrorHeader(new CloudInternalServerException(e.Message));
                 }
             }
         }

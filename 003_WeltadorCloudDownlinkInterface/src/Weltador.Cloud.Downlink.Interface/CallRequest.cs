@@ -108,11 +108,15 @@ namespace Weltador.Cloud.Downlink.Interface
             
             request.Method = mMethod;
 
-            byte[] bytes = mCall.ToByteArray();
-            request.ContentLength = bytes.Length;
-            Stream stream = request.GetRequestStream();
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Close();
+            // A GET or HEAD request carries no body.
+            if (mMethod != "GET" && mMethod != "HEAD")
+            {
+                byte[] bytes = mCall.ToByteArray();
+                request.ContentLength = bytes.Length;
+                Stream stream = request.GetRequestStream();
+                stream.Write(bytes, 0, bytes.Length);
+                stream.Close();
+            }
             
             return (HttpWebResponse)request.GetResponse();
         }
