@@ -73,6 +73,19 @@ namespace Weltador.Tests
 		public string Part { get; set; }
 	}
 
+	/// <summary>A resource type of its own for each type argument: each is new to the metadata cache.</summary>
+	[View("RACE_TAB")]
+	public class ObjectModelRaceResource<T> : Resource
+	{
+		public ObjectModelRaceResource()
+		{
+			Name = "race";
+		}
+
+		[Field("NAME")]
+		public string Name { get; set; }
+	}
+
 	/// <summary>
 	/// The customer's uplink as the Cloud sees it: records the script it is sent, reads it as the uplink does and
 	/// answers with the same script, results filled in by the test.
@@ -294,6 +307,29 @@ namespace Weltador.Tests
 			Assert.Contains("\"Priority\":3", text);
 			Assert.Contains("\"Note\":\"urgent\"", text);
 			Assert.Contains("\"Lines\":[{\"OrderNo\":\"A-1\",\"Part\":\"BOLT\"}]", text);
+		}
+
+		[Fact]
+		public void ResourcesOfANewTypeMadeAtTheSameTimeAllHaveItsFields()
+		{
+			Type[] arguments = typeof(object).Assembly.GetExportedTypes().Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters).Take(200).ToArray();
+			foreach (Type argument in arguments)
+			{
+				Type type = typeof(ObjectModelRaceResource<>).MakeGenericType(argument);
+				System.Threading.Barrier together = new System.Threading.Barrier(8);
+				string[] texts = new string[8];
+				System.Threading.Thread[] makers = Enumerable.Range(0, 8).Select(n => new System.Threading.Thread(() =>
+				{
+					together.SignalAndWait();
+					try { texts[n] = Activator.CreateInstance(type).ToString(); }
+					catch (Exception e) { texts[n] = e.ToString(); }
+				})).ToArray();
+				foreach (System.Threading.Thread maker in makers)
+					maker.Start();
+				foreach (System.Threading.Thread maker in makers)
+					maker.Join();
+				Assert.All(texts, text => Assert.Contains("\"Name\":\"race\"", text));
+			}
 		}
 
 		[Fact]

@@ -149,44 +149,48 @@ namespace Weltador.Cloud.ObjectModel
             DynamicFields = new Dictionary<string, Object>();
             bool lockWasTaken = false;
             bool lockWasTaken2 = false;
-            if (!metaDataCache.TryGetValue(GetType(), out metaData))
+            // One thread fills a type's metadata; the others wait for it, and read the cache only under the lock.
+            lock (metaDataCache)
             {
-                try
-                {
-                    Monitor.Enter(metaDataCache, ref lockWasTaken);
-                    if (!metaDataCache.TryGetValue(GetType(), out metaData))
-                    {
-                        metaData = new MetaData();
-                        metaDataCache.Add(GetType(), metaData);
-                    }
-                }
-                finally
-                {
-                    if (lockWasTaken)
-                    {
-                        Monitor.Exit(metaDataCache);
-                    }
-                }
-                if (metaData.reflectedFieldCache == null)
+                if (!metaDataCache.TryGetValue(GetType(), out metaData))
                 {
                     try
                     {
-                        Monitor.Enter(metaData, ref lockWasTaken2);
-                        if (metaData.reflectedFieldCache == null)
+                        Monitor.Enter(metaDataCache, ref lockWasTaken);
+                        if (!metaDataCache.TryGetValue(GetType(), out metaData))
                         {
-                            metaData.reflectedFieldCache = new List<Pair<PropertyInfo, FieldAttribute>>();
-                            metaData.reflectedParameterCache = new List<Pair<PropertyInfo, ParameterAttribute>>();
-                            metaData.childResourceCache = new List<Pair<PropertyInfo, FieldAttribute>>();
-                            metaData.serializableProperties = new List<string>();
-                          
-                            CreateFieldCache(metaData);
+                            metaData = new MetaData();
+                            metaDataCache.Add(GetType(), metaData);
                         }
                     }
                     finally
                     {
-                        if (lockWasTaken2)
+                        if (lockWasTaken)
                         {
-                            Monitor.Exit(metaData);
+                            Monitor.Exit(metaDataCache);
+                        }
+                    }
+                    if (metaData.reflectedFieldCache == null)
+                    {
+                        try
+                        {
+                            Monitor.Enter(metaData, ref lockWasTaken2);
+                            if (metaData.reflectedFieldCache == null)
+                            {
+                                metaData.reflectedFieldCache = new List<Pair<PropertyInfo, FieldAttribute>>();
+                                metaData.reflectedParameterCache = new List<Pair<PropertyInfo, ParameterAttribute>>();
+                                metaData.childResourceCache = new List<Pair<PropertyInfo, FieldAttribute>>();
+                                metaData.serializableProperties = new List<string>();
+                          
+                                CreateFieldCache(metaData);
+                            }
+                        }
+                        finally
+                        {
+                            if (lockWasTaken2)
+                            {
+                                Monitor.Exit(metaData);
+                            }
                         }
                     }
                 }
