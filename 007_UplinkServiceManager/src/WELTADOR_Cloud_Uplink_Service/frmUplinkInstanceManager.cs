@@ -297,6 +297,13 @@ namespace Weltador.Cloud.Uplink.ServiceManager
 
       private void MonitorRestart(Object obj)
       {
+         // The timer ticks on a pool thread: the list view is the UI thread's.
+         if (InvokeRequired)
+         {
+            Invoke(new TimerCallback(MonitorRestart), obj);
+            return;
+         }
+
          ServiceController s = new ServiceController((string)obj);
 
          if (s.Status == ServiceControllerStatus.Stopped)
@@ -315,6 +322,13 @@ namespace Weltador.Cloud.Uplink.ServiceManager
 
       private void MonitorRestartAll(Object obj)
       {
+         if (InvokeRequired)
+         {
+            Invoke(new TimerCallback(MonitorRestartAll), obj);
+            return;
+         }
+
+         // Start them again once all have stopped.
          if (AllServicesInStatus(ServiceControllerStatus.Stopped))
          {
             if (serviceRestartTimer != null)
@@ -323,15 +337,15 @@ namespace Weltador.Cloud.Uplink.ServiceManager
                serviceRestartTimer = null;
             }
             restarting = false;
-         }
 
-         for (int i = 0; i < listViewServices.Items.Count; i++)
-         {
-            ServiceController sc = (ServiceController)listViewServices.Items[i].Tag;
-            if (sc.Status == ServiceControllerStatus.Stopped)
+            for (int i = 0; i < listViewServices.Items.Count; i++)
             {
-               sc.Start();
-               Thread.Sleep(serviceStartInterval);
+               ServiceController sc = (ServiceController)listViewServices.Items[i].Tag;
+               if (sc.Status == ServiceControllerStatus.Stopped)
+               {
+                  sc.Start();
+                  Thread.Sleep(serviceStartInterval);
+               }
             }
          }
 
