@@ -90,14 +90,14 @@ namespace Weltador.Cloud.Uplink.Interface
         }
 
         /// <summary>
-        /// Connects to the WELTADOR Cloud as the ITAS user of this system.
+        /// Connects to the WELTADOR Cloud as the ITAS user of this system: the ITAS certificate signs it in, no password.
         /// </summary>
         /// <returns>True when connected.</returns>
         public bool InitializeUplink()
         {
             try
             {
-                mCloudConnection = new CloudConnection(new ClientInfo() { ApplicationId = UPLINK }, SystemID, ITAS_USER, ITAS_USER, WELTADORCloudDownlinkURL);
+                mCloudConnection = new CloudConnection(new ClientInfo() { ApplicationId = UPLINK }, SystemID, ITAS_USER, null, WELTADORCloudDownlinkURL);
                 mCloudConnection.Connect();
                 return mCloudConnection.Connected;
             }
