@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the console uplink (005, WeltadorCloudUplinkServer.exe) on this machine with the stand-ins it needs:
+# Starts the console uplink (WeltadorCloudUplinkServer.exe) on this machine with the stand-ins it needs:
 # the Application Server stand-in (stubs/mariadb, 127.0.0.1:33061), the key material (stubs/make-cloud-keys.sh:
 # key container WeltadorUplinkKey, system certificate of DEMO, ITAS certificate) and the WELTADOR Cloud stand-in
 # (stubs/CloudStandIn, 127.0.0.1:8095), then the uplink with stubs/uplink-DEMO.xml (script endpoint
@@ -10,7 +10,7 @@ set -e
 cd "$(dirname "$0")/.."
 ROOT="$PWD"
 KEYS_DIR=/tmp/weltador-cloud-keys
-dotnet build -v q 005_ConsoleApplication/WeltadorCloudUplinkServer.csproj >/dev/null
+dotnet build -v q Weltador.Cloud.Uplink.ConsoleApplication/WeltadorCloudUplinkServer.csproj >/dev/null
 bash stubs/mariadb/start.sh
 bash stubs/make-cloud-keys.sh DEMO WeltadorUplinkKey "$KEYS_DIR"
 if ! (exec 3<>/dev/tcp/127.0.0.1/8095) 2>/dev/null; then

@@ -1,4 +1,4 @@
-// Example: a client of the WELTADOR Cloud's Downlink service through CloudConnection (003).
+// Example: a client of the WELTADOR Cloud's Downlink service through CloudConnection (Weltador.Cloud.Downlink.Interface).
 // Usage: mono DownlinkExample.exe [cloudURL=http://127.0.0.1:8095] [systemId=DEMO] [user=alice] [password=secret]
 using System;
 using System.IO;

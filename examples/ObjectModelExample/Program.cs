@@ -1,4 +1,4 @@
-// Example of the object model (004): the WELTADOR Cloud's part against a running uplink (stubs/start-uplink.sh).
+// Example of the object model (Weltador.Cloud.ObjectModel): the WELTADOR Cloud's part against a running uplink (stubs/start-uplink.sh).
 // A CustomerServer posts the resources' scripts to the uplink's script endpoint and reads the answers; a Resource
 // of its own (an order with its lines, on the views and the package example.sql creates in the Application Server
 // stand-in) goes through Get (with its child resource list), DoNew, DoModify and DoRemove.
