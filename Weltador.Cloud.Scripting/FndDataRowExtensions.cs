@@ -9,11 +9,10 @@ namespace Weltador.Cloud.Scripting
 		{
 			try
 			{
-				FndAttributeType tType = default(FndAttributeType);
-				Object obj = new Object();
-				FndDataColumn.GetValue(new string[] {name}, dataRow, ref tType, ref obj);
-				FndDataTable tRes = (FndDataTable) obj;
-				return tRes;
+				FndAttributeType attributeType = default(FndAttributeType);
+				Object value = new Object();
+				FndDataColumn.GetValue(new string[] {name}, dataRow, ref attributeType, ref value);
+				return (FndDataTable) value;
 			}
 			catch
 			{
@@ -25,10 +24,10 @@ namespace Weltador.Cloud.Scripting
 		{
 			try
 			{
-				FndAttributeType tType = default(FndAttributeType);
-				Object obj = new Object();
-				FndDataColumn.GetValue(new string[] {name}, dataRow, ref tType, ref obj);
-				table.LoadDataTable((FndDataTable) obj);
+				FndAttributeType attributeType = default(FndAttributeType);
+				Object value = new Object();
+				FndDataColumn.GetValue(new string[] {name}, dataRow, ref attributeType, ref value);
+				table.LoadDataTable((FndDataTable) value);
 			}
 			catch
 			{
@@ -40,10 +39,10 @@ namespace Weltador.Cloud.Scripting
 		{
 			try
 			{
-				FndAttributeType tType = default(FndAttributeType);
-				Object obj = new Object();
-				FndDataColumn.GetValue(new string[] { name }, dataRow, ref tType, ref obj);
-				return obj;
+				FndAttributeType attributeType = default(FndAttributeType);
+				Object value = new Object();
+				FndDataColumn.GetValue(new string[] { name }, dataRow, ref attributeType, ref value);
+				return value;
 			}
 			catch
 			{
@@ -55,10 +54,10 @@ namespace Weltador.Cloud.Scripting
 		{
 			try
 			{
-				FndAttributeType tType = default(FndAttributeType);
-				Object obj = new Object();
-				FndDataColumn.GetValue(new string[] { name }, dataRow, ref tType, ref obj);
-				return obj as FndAttribute;
+				FndAttributeType attributeType = default(FndAttributeType);
+				Object value = new Object();
+				FndDataColumn.GetValue(new string[] { name }, dataRow, ref attributeType, ref value);
+				return value as FndAttribute;
 			}
 			catch
 			{

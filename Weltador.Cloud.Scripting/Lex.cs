@@ -346,13 +346,11 @@ namespace Weltador.Cloud.Scripting {
 		}
 
 		public string GetSnippet(int snippetSize) {
-			string snippet;
 			int start = mPos - snippetSize;
 			int end = mPos + snippetSize;
 			if (start < 0) start = 0;
 			if (end > mScript.Length) end = mScript.Length;
-			snippet = mScript.Substring(start, end - start);
-			return snippet;
+			return mScript.Substring(start, end - start);
 		}
 	
 		public static string TokenToLexeme(int token) {

@@ -8,29 +8,25 @@ namespace Weltador.Cloud.Scripting
     {
         public static string LitFromQuotedLit(string ql)
         {
-            string value = ql.Substring(1, ql.Length - 2);
-            return value;
+            return ql.Substring(1, ql.Length - 2);
         }
 
         public static int IntFromQuotedLit(string ql)
         {
             string value = LitFromQuotedLit(ql);
-            int intValue = value == "" ? int.MinValue : int.Parse(value, CultureInfo.InvariantCulture);
-            return intValue;
+            return value == "" ? int.MinValue : int.Parse(value, CultureInfo.InvariantCulture);
         }
 
         public static DateTime DateTimeFromQuotedLit(string ql)
         {
             string value = LitFromQuotedLit(ql);
-            DateTime dateTimeValue = value == "" ? DateTime.MinValue : DateTime.Parse(value, CultureInfo.InvariantCulture);
-            return dateTimeValue;
+            return value == "" ? DateTime.MinValue : DateTime.Parse(value, CultureInfo.InvariantCulture);
         }
 
         public static double DoubleFromQuotedLiteral(string ql)
         {
             string value = LitFromQuotedLit(ql);
-            double doubleValue = value == "" ? double.NaN : double.Parse(value, CultureInfo.InvariantCulture);
-            return doubleValue;
+            return value == "" ? double.NaN : double.Parse(value, CultureInfo.InvariantCulture);
         }
 
         public static byte[] ByteArrayFromBase64(string base64Text)
@@ -46,14 +42,12 @@ namespace Weltador.Cloud.Scripting
                 base64Text += "=";
             }
 
-            byte[] value = Convert.FromBase64CharArray(base64Text.ToCharArray(), 0, base64Text.Length);
-            return value;
+            return Convert.FromBase64CharArray(base64Text.ToCharArray(), 0, base64Text.Length);
         }
 
         public static string Base64FromByteArray(byte[] binaryData)
         {
-            string value = Convert.ToBase64String(binaryData, Base64FormattingOptions.None);
-            return value;
+            return Convert.ToBase64String(binaryData, Base64FormattingOptions.None);
         }
 
         public static string ToBase64String(string text)

@@ -5,8 +5,6 @@ namespace Weltador.Cloud.Scripting
 {
 	public class ServerActivity : ServerBase
 	{
-		private const string USEC_DATAROW_TERMINATOR = "\u00FF";
-
 		string mInterface;
 		string mOperation;
 		FndDataRow mRequestBody;
@@ -65,7 +63,7 @@ namespace Weltador.Cloud.Scripting
 			script += Encoding.UTF8.GetString(requestBytes);
 			if (UseDataRowTerminator)
 			{
-				script += USEC_DATAROW_TERMINATOR;
+				script += Lex.LEX_DATAROW_TERMINATOR;
 			}
 			script += "\t}\n";
 			script += "\t\tResponseBody\n";
@@ -74,7 +72,7 @@ namespace Weltador.Cloud.Scripting
 			script += Encoding.UTF8.GetString(responseBytes);
 			if (UseDataRowTerminator)
 			{
-				script += USEC_DATAROW_TERMINATOR;
+				script += Lex.LEX_DATAROW_TERMINATOR;
 			}
 			script += "\t}\n";
 			script += "\t}\n";

@@ -11,7 +11,7 @@ namespace Weltador.Cloud.Scripting
 
 		private const string ServerAuthenticationName = "frameworkServerAuth";
 
-		private const int OriginatorToken = -30;
+		private const int OriginatorToken = Lex.TOK_FND_TEXT_ATTR;
 
 		protected string mAuthUser;
 		protected string mAuthToken;

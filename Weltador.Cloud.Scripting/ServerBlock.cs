@@ -71,7 +71,7 @@ namespace Weltador.Cloud.Scripting {
          serverBlock.ExpectToken(lex, '{');
          token = lex.GetNextToken();
          serverBlock.mParameters.Clear();
-         while (token != '}' && token != 0/*Unexpected symbol in Script*/) {
+         while (token != '}' && token != Lex.TOKEN_EOF) {
             if (StorageBase.IsValidTypeToken(token)) {
                ServerStorage param = ServerStorage.FromScript(lex, token);
                serverBlock.mParameters.Add(param);

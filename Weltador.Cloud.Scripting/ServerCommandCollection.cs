@@ -8,8 +8,6 @@ namespace Weltador.Cloud.Scripting
 	/// </summary>
 	public class ServerCommandCollection : ServerBase
 	{
-        private const int EndOfInput = 0;
-
         private string mRunAs;
 		private string mClientLocale;
         private List<ServerBase> mServerCalls;
@@ -117,7 +115,7 @@ namespace Weltador.Cloud.Scripting
 			transaction.ClientLocale = ScriptUtils.UrlDecode(locale);
 			
 			// server calls
-			while ( (nextToken = lex.GetNextToken()) != EndOfInput)
+			while ( (nextToken = lex.GetNextToken()) != Lex.TOKEN_EOF)
 			{
 				switch (nextToken)
 				{
@@ -203,18 +201,18 @@ namespace Weltador.Cloud.Scripting
         {
             foreach (ServerBase call in mServerCalls)
             {
-                ServerException iter = call as ServerException;
-                if (iter != null)
+                ServerException serverException = call as ServerException;
+                if (serverException != null)
                 {
-                    switch (iter.Status)
+                    switch (serverException.Status)
                     {
                         case ServerException.StatusType.Application:
-                            throw new PropagatedApplicationException(iter.UTCTimestamp, iter.ExceptionIn, iter.Message);
+                            throw new PropagatedApplicationException(serverException.UTCTimestamp, serverException.ExceptionIn, serverException.Message);
                         case ServerException.StatusType.System:
                         case  ServerException.StatusType.General:
-                            throw new PropagatedSystemException(iter.UTCTimestamp, iter.ExceptionIn, iter.Message);
+                            throw new PropagatedSystemException(serverException.UTCTimestamp, serverException.ExceptionIn, serverException.Message);
                         case ServerException.StatusType.Security:
-                            throw new PropagatedSecurityException(iter.UTCTimestamp, iter.ExceptionIn, iter.Message);
+                            throw new PropagatedSecurityException(serverException.UTCTimestamp, serverException.ExceptionIn, serverException.Message);
                     }
                 }
             }

@@ -63,29 +63,29 @@ namespace Weltador.Cloud.Scripting {
 			ServerException se = new ServerException();
 			se.ExpectToken(lex, '{');
 			
-			int token1 = lex.GetNextToken();
-			StorageNamedLiteral sl_time = ServerStorage.FromScript(lex, token1).Storage as StorageNamedLiteral;
+			int token = lex.GetNextToken();
+			StorageNamedLiteral sl_time = ServerStorage.FromScript(lex, token).Storage as StorageNamedLiteral;
 			if (sl_time.Name != ServerExceptionTimestamp) {
 				throw new ScriptParseException("Unexpeted named literal found when expecting " + ServerExceptionTimestamp + " near " + lex.GetSnippet(30));
 			} 
 			se.mUTCTimestamp = (DateTime)sl_time.Value;
 			
-			token1 = lex.GetNextToken();
-			StorageNamedLiteral sl_where = ServerStorage.FromScript(lex, token1).Storage as StorageNamedLiteral;
+			token = lex.GetNextToken();
+			StorageNamedLiteral sl_where = ServerStorage.FromScript(lex, token).Storage as StorageNamedLiteral;
 			if (sl_where.Name != ServerExceptionIn) {
 				throw new ScriptParseException("Unexpected named literal found when expecting " + ServerExceptionIn + " near " + lex.GetSnippet(30));
 			} 
 			se.mExceptionIn = sl_where.Value as string;
 			
-			token1 = lex.GetNextToken();
-			StorageNamedLiteral sl_status = ServerStorage.FromScript(lex, token1).Storage as StorageNamedLiteral;
+			token = lex.GetNextToken();
+			StorageNamedLiteral sl_status = ServerStorage.FromScript(lex, token).Storage as StorageNamedLiteral;
 			if (sl_status.Name != ServerExceptionStatus) {
 				throw new ScriptParseException("Unexpected named literal found when expecting " + ServerExceptionStatus + " near " + lex.GetSnippet(30));
 			} 
 			se.mStatus = (StatusType)System.Enum.Parse(typeof(StatusType), (string)sl_status.Value);
 			
-			token1 = lex.GetNextToken();
-			StorageNamedLiteral sl_message = ServerStorage.FromScript(lex, token1).Storage as StorageNamedLiteral;
+			token = lex.GetNextToken();
+			StorageNamedLiteral sl_message = ServerStorage.FromScript(lex, token).Storage as StorageNamedLiteral;
 			if (sl_message.Name != ServerExceptionMessage) {
 				throw new ScriptParseException("Unexpected named literal found when expecting " + ServerExceptionMessage + " near " + lex.GetSnippet(30));
 			} 

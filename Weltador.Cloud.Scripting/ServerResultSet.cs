@@ -11,8 +11,6 @@ namespace Weltador.Cloud.Scripting
 {
 	public class ServerResultSet : ServerBase
 	{
-		private const int TOKEN_RESULTS = -7;
-
 		int mColumnCount;
 		Dictionary<string, int> mColumnNames;
 		List<Type> mColumnTypes;
@@ -198,11 +196,11 @@ namespace Weltador.Cloud.Scripting
 				sw.WriteLine("");
 			}
 
-			foreach (var columns in mRowset)
+			foreach (var row in mRowset)
 			{
 				space = "";
 				sw.Write("\t\t\t");
-				foreach (var col in columns)
+				foreach (var col in row)
 				{
 					if (col == null)
 					{
@@ -293,7 +291,7 @@ namespace Weltador.Cloud.Scripting
 						}
 						rs.mRowset[rowIndex].Add(cv);
 					}
-					else if (token == TOKEN_RESULTS)
+					else if (token == Lex.TOK_RESULTS)
 					{
 						var subrs = ServerResultSet.FromScript(lex);
 						rs.mRowset[rowIndex].Add(subrs);

@@ -110,78 +110,78 @@ namespace Weltador.Cloud.Scripting
       /// <param name="lex">The lex.</param>
       public static ServerSelect FromScript(ILex lex)
       {
-         ServerSelect newToken = new ServerSelect("ParsingServerSelectCall");
+         ServerSelect serverSelect = new ServerSelect("ParsingServerSelectCall");
 
          // Name
-         newToken.ExpectToken(lex, -5);
-         newToken.mName = lex.Value;
+         serverSelect.ExpectToken(lex, Lex.TOK_NAME);
+         serverSelect.mName = lex.Value;
 
          // Parse the code block
-         newToken.ExpectToken(lex, '{');
+         serverSelect.ExpectToken(lex, '{');
          // Statement
-         newToken.ExpectToken(lex, -4);
-         newToken.Statement = lex.Value;
+         serverSelect.ExpectToken(lex, Lex.TOK_SELECT);
+         serverSelect.Statement = lex.Value;
 
          // Pagesize
-         newToken.ExpectToken(lex, -10);
-         newToken.ExpectToken(lex, -8);
-         newToken.mPageSize = Int32.Parse(lex.Value, CultureInfo.InvariantCulture);
-         newToken.ExpectToken(lex, ';');
+         serverSelect.ExpectToken(lex, Lex.TOK_PAGE_SIZE);
+         serverSelect.ExpectToken(lex, Lex.TOK_INT_LITERAL);
+         serverSelect.mPageSize = Int32.Parse(lex.Value, CultureInfo.InvariantCulture);
+         serverSelect.ExpectToken(lex, ';');
 
          // Page
-         newToken.ExpectToken(lex, -11);
-         newToken.ExpectToken(lex, -8);
-         newToken.mPage = Int32.Parse(lex.Value, CultureInfo.InvariantCulture);
-         newToken.ExpectToken(lex, ';');
+         serverSelect.ExpectToken(lex, Lex.TOK_PAGE);
+         serverSelect.ExpectToken(lex, Lex.TOK_INT_LITERAL);
+         serverSelect.mPage = Int32.Parse(lex.Value, CultureInfo.InvariantCulture);
+         serverSelect.ExpectToken(lex, ';');
 
-         int bindCtxType = lex.GetNextToken();
+         int token = lex.GetNextToken();
 
-         while(bindCtxType != '}')
+         while(token != '}')
          {
             // Parse bind variables
-            if (StorageBase.IsValidTypeToken(bindCtxType))
+            if (StorageBase.IsValidTypeToken(token))
             {
-               while (StorageBase.IsValidTypeToken(bindCtxType))
+               while (StorageBase.IsValidTypeToken(token))
                {
-                  ServerStorage newVariable = ServerStorage.FromScript(lex, bindCtxType);
-                  newToken.mBindVariables.Add(newVariable);
+                  ServerStorage newVariable = ServerStorage.FromScript(lex, token);
+                  serverSelect.mBindVariables.Add(newVariable);
 
-                  newToken.ExpectToken(lex, ';');
+                  serverSelect.ExpectToken(lex, ';');
 
-                  bindCtxType = lex.GetNextToken();
+                  token = lex.GetNextToken();
                }
             }
 
             // Parse parent links
-            else if (bindCtxType == -37)
+            else if (token == Lex.TOK_LINK_TO_PARENT)
             {
-               int nv;
+               int nextToken;
                do
                {
-                  newToken.ExpectToken(lex, -5);
-                  newToken.mParentLinks.Add(lex.Value);
+                  serverSelect.ExpectToken(lex, Lex.TOK_NAME);
+                  serverSelect.mParentLinks.Add(lex.Value);
 
-                  nv = lex.GetNextToken();
+                  nextToken = lex.GetNextToken();
                }
-               while (nv != ';');
+               while (nextToken != ';');
 
-               bindCtxType = lex.GetNextToken();
+               token = lex.GetNextToken();
             }
             
             // If resultset
-            else if (bindCtxType == -7)
+            else if (token == Lex.TOK_RESULTS)
             {
-               newToken.mResultSet = ServerResultSet.FromScript(lex);
-               bindCtxType = lex.GetNextToken();
+               serverSelect.mResultSet = ServerResultSet.FromScript(lex);
+               token = lex.GetNextToken();
             }
 
             // Child select
-            else if (bindCtxType == -3)
+            else if (token == Lex.TOK_SERVER_SELECT)
             {
                ServerSelect childSelect = FromScript(lex);
-               newToken.mChildSelects.Add(childSelect);
+               serverSelect.mChildSelects.Add(childSelect);
 
-               bindCtxType = lex.GetNextToken();
+               token = lex.GetNextToken();
             }
 
             // Unexpected token
@@ -189,7 +189,7 @@ namespace Weltador.Cloud.Scripting
                throw new ScriptParseException("Unexpected token when looking for token near: " + lex.GetSnippet(30));
          }
 
-         return newToken;
+         return serverSelect;
       }
 
       [Obsolete("Use SetBindVariable")]

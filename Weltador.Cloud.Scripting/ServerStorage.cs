@@ -25,8 +25,7 @@ namespace Weltador.Cloud.Scripting {
 				mStorage = new StorageLiteral(obj);
 			} else {
 				if (StorageBase.IsValidStorageType(obj)) {
-					StorageLiteral storageLiteral = new StorageLiteral(obj);
-					mStorage = (StorageBase)storageLiteral;
+					mStorage = new StorageLiteral(obj);
 				}
 			}
 		}
@@ -41,12 +40,11 @@ namespace Weltador.Cloud.Scripting {
             int token = lex.GetNextToken();
             if (token == '.') {
                ss.ExpectToken(lex, Lex.TOK_NAME);
-               string op1 = lex.Value;
+               string targetLiteralName = lex.Value;
                
                ss.ExpectToken(lex, Lex.TOK_NAME);
-               string param = lex.Value;
-               StorageParameterReference sr = new StorageParameterReference(param, target, op1);
-               ss.Storage = sr;
+               string name = lex.Value;
+               ss.Storage = new StorageParameterReference(name, target, targetLiteralName);
             } else if (token == '[') {
                ss.ExpectToken(lex, Lex.TOK_INT_LITERAL);
                int row = Int32.Parse(lex.Value, CultureInfo.InvariantCulture);
@@ -56,8 +54,7 @@ namespace Weltador.Cloud.Scripting {
                ss.ExpectToken(lex, ']');
                ss.ExpectToken(lex, Lex.TOK_NAME);
                string name = lex.Value;
-               StorageResultSetReference sr = new StorageResultSetReference(name, target, row, col);
-               ss.Storage = sr;
+               ss.Storage = new StorageResultSetReference(name, target, row, col);
 			   } else {
 				   throw new ScriptParseException("Unexpect token after target name in back reference near: " + lex.GetSnippet(30));
 			   }
@@ -70,12 +67,10 @@ namespace Weltador.Cloud.Scripting {
 						throw new ScriptParseException("Unable to parse value for named storage location near: " + lex.GetSnippet(30));
 					}
 					string value = lex.Value;
-					StorageNamedLiteral storageNamedLiteral = new StorageNamedLiteral(token1, name, value);
-					ss.Storage = storageNamedLiteral;
+					ss.Storage = new StorageNamedLiteral(token1, name, value);
 				} else if(token == Lex.TOK_QUOTED_LITERAL) {
 					string value = lex.Value;
-					StorageLiteral sl = new StorageLiteral(token1, value);
-					ss.Storage = sl;
+					ss.Storage = new StorageLiteral(token1, value);
 				} else {
 					throw new ScriptParseException("Unable to parse storage variable near: " + lex.GetSnippet(30));
 				}
@@ -87,8 +82,7 @@ namespace Weltador.Cloud.Scripting {
 		}
 	
 		public override string ToScript(bool debugOutput) {
-			string s = (mStorage == null ? "" : mStorage.ToScript(debugOutput) );
-			return s;
+			return (mStorage == null ? "" : mStorage.ToScript(debugOutput) );
 		}
 	}
 }

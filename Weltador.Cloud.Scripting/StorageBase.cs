@@ -5,7 +5,6 @@ namespace Weltador.Cloud.Scripting
 	public class StorageBase : ICloudScript
 	{
 		private const int THE_MEANING_OF_LIFE_UNIVERSE_AND_EVERYTHING = 42;
-		private const int TOKEN_TYPE_Undefined = -17;
 
 		public static byte[] EmptyBlob
 		{
@@ -41,7 +40,7 @@ namespace Weltador.Cloud.Scripting
 			switch (token)
 			{
 				case Lex.TOKEN_TYPE_Blob:
-				case TOKEN_TYPE_Undefined:
+				case Lex.TOK_BACK_REFERENCE:
 				case Lex.TOKEN_TYPE_Date:
 				case Lex.TOKEN_TYPE_UnicodeString:
 				case Lex.TOKEN_TYPE_Number:
@@ -84,8 +83,7 @@ namespace Weltador.Cloud.Scripting
 					break;
 				case Lex.TOKEN_TYPE_Blob:
 					{
-						byte[] b = ScriptUtils.ByteArrayFromBase64(ScriptUtils.LitFromQuotedLit(quotedValue));
-						res = b;
+						res = ScriptUtils.ByteArrayFromBase64(ScriptUtils.LitFromQuotedLit(quotedValue));
 						break;
 					}
 				default:

@@ -24,8 +24,7 @@ namespace Weltador.Cloud.Scripting
 
 		public override string ToScript(bool debugOutput)
 		{
-			string res = "@" + mTarget + "." + mTargetLiteralName + " " + mName;
-			return res;
+			return "@" + mTarget + "." + mTargetLiteralName + " " + mName;
 		}
 
 		#endregion

@@ -27,8 +27,7 @@ namespace Weltador.Cloud.Scripting
 
 		public override string ToScript(bool debugOutput)
 		{
-			string res = "@" + mName + ":" + mTarget;
-			return res;
+			return "@" + mName + ":" + mTarget;
 		}
 
 	}

@@ -26,8 +26,7 @@ namespace Weltador.Cloud.Scripting {
 		}
 
 		public override string ToScript(bool debugOutput) {
-			string s = "@" + mTarget + "[" + mRow + ", " + mCol + "] " + mName;
-			return s;
+			return "@" + mTarget + "[" + mRow + ", " + mCol + "] " + mName;
 		}
 	}
 }
