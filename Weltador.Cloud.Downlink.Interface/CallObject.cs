@@ -46,8 +46,7 @@ namespace Weltador.Cloud.Downlink.Interface
             DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Weltador.Cloud.Downlink.Interface.Call));
             MemoryStream memoryStream = new MemoryStream();
             jsonSerializer.WriteObject(memoryStream, this);
-            byte[] result = memoryStream.ToArray();
-            return result;
+            return memoryStream.ToArray();
         }
     }
 }

@@ -223,12 +223,12 @@ namespace Weltador.Cloud.Downlink.Interface
             else
                 httpWebRequest.ContentLength = 0L;
             StreamReader streamReader = new StreamReader(httpWebRequest.GetResponse().GetResponseStream());
-            List<T> obj = null;
+            List<T> resources = null;
             string json = streamReader.ReadToEnd();
             httpWebRequest.GetResponse().Close();
             if (json != null)
-                obj = JsonConvert.DeserializeObject(json, typeof(List<T>)) as List<T>;
-            return obj;
+                resources = JsonConvert.DeserializeObject(json, typeof(List<T>)) as List<T>;
+            return resources;
         }
 
         internal Stream ExecuteCloudBinaryRequestUnhandled<T>(T resource) where T : Resource

@@ -210,8 +210,7 @@ namespace Weltador.Cloud.Downlink.Interface
                         {
                             throw new System.InvalidOperationException(Properties.Resources.ERROR_NO_AUTHENTICATOR_TOKEN);
                         }
-                        string authenticatorToken = Convert.ToBase64String(EncryptionUtils.Asymetric.Decrypt(itasContainer, encryptedToken.AuthenticationToken));
-                        this.authenticatorToken = authenticatorToken;
+                        this.authenticatorToken = Convert.ToBase64String(EncryptionUtils.Asymetric.Decrypt(itasContainer, encryptedToken.AuthenticationToken));
                         GetAuthenticatorTokenDummy();
                     }
                 }
@@ -283,7 +282,7 @@ namespace Weltador.Cloud.Downlink.Interface
         private string QueryAuthenticationAndGetSession(string authenticationToken)
         {
             // Needs to call cloud scaffold again to get the session token.
-            CallRequest cr = new CallRequest(baseUrl, "Weltador.Cloud.BaseResources.AuthenticationDummy");
+            CallRequest cr = new CallRequest(baseUrl, AUTHENTICATION_DUMMY);
             cr.Method = "POST";
             cr.Parameters.Add("pageSize", "10");
             cr.Parameters.Add("page", "0");
@@ -309,11 +308,11 @@ namespace Weltador.Cloud.Downlink.Interface
         /// </summary>
         private UplinkAuthenticatorToken GetUplinkAuthenticatorToken()
         {
-            CallRequest callSystemCertificate = new CallRequest(baseUrl, UPLINK_AUTHENTICATOR_TOKEN);
-            callSystemCertificate.Method = "POST";
+            CallRequest callRequest = new CallRequest(baseUrl, UPLINK_AUTHENTICATOR_TOKEN);
+            callRequest.Method = "POST";
             UplinkAuthenticatorToken resource = new UplinkAuthenticatorToken();
             resource.CustomerShortName = systemID;
-            List<UplinkAuthenticatorToken> returnValues = callSystemCertificate.ExecuteCloudRequest<UplinkAuthenticatorToken>(resource);
+            List<UplinkAuthenticatorToken> returnValues = callRequest.ExecuteCloudRequest<UplinkAuthenticatorToken>(resource);
             if (returnValues != null && returnValues.Count == 1)
             {
                 return returnValues[0];
@@ -326,10 +325,10 @@ namespace Weltador.Cloud.Downlink.Interface
 
         private AuthenticatorTokenDummy GetAuthenticatorTokenDummy()
         {
-            CallRequest callSystemCertificate = new CallRequest(baseUrl, AUTHENTICATOR_TOKEN_DUMMY);
-            callSystemCertificate.Method = "POST";
-            callSystemCertificate.SetAuthorization(AuthenticationType.AuthenticatorToken, String.Format("{0}^{1}", systemID, authenticatorToken));
-            List<AuthenticatorTokenDummy> returnValues = callSystemCertificate.ExecuteCloudRequest<AuthenticatorTokenDummy>(new AuthenticatorTokenDummy());
+            CallRequest callRequest = new CallRequest(baseUrl, AUTHENTICATOR_TOKEN_DUMMY);
+            callRequest.Method = "POST";
+            callRequest.SetAuthorization(AuthenticationType.AuthenticatorToken, String.Format("{0}^{1}", systemID, authenticatorToken));
+            List<AuthenticatorTokenDummy> returnValues = callRequest.ExecuteCloudRequest<AuthenticatorTokenDummy>(new AuthenticatorTokenDummy());
             if (returnValues != null && returnValues.Count == 1)
             {
                 return returnValues[0];
@@ -369,7 +368,7 @@ namespace Weltador.Cloud.Downlink.Interface
         private bool IsResourceList(PropertyInfo pi)
         {
             Type type = GetListGenericType(pi);
-            if (type == (Type)null)
+            if (type == null)
             {
                 return false;
             }
@@ -383,10 +382,10 @@ namespace Weltador.Cloud.Downlink.Interface
         /// <returns>Wether it is a cloud resource</returns>
         private bool IsResource(Type toCheck)
         {
-            Type BaseType = typeof(Weltador.Cloud.ObjectModel.Resource);
-            while (toCheck != typeof(object) && toCheck != (System.Type)null)
+            Type baseType = typeof(Weltador.Cloud.ObjectModel.Resource);
+            while (toCheck != typeof(object) && toCheck != null)
             {
-                if (toCheck == (Type)BaseType)
+                if (toCheck == baseType)
                 {
                     return true;
                 }
@@ -454,7 +453,7 @@ namespace Weltador.Cloud.Downlink.Interface
                     return value.ToString();
                 }
             }
-            return (String)null;
+            return null;
         }
 
         private List<T> ExecuteRequest<T>(string resourcePath, T resource, string method, int pageSize=0, int page=0) where T : Resource

@@ -192,15 +192,14 @@ namespace Weltador.Cloud.Downlink.Interface
         /// <param name="e">exception containing the message id</param>
         private static void ExtractAndAddMessageIdHeader(Exception e)
         {
-            var regularExpression = e.Source;
-            if (regularExpression.Contains("_MsgId_"))
+            var source = e.Source;
+            if (source.Contains("_MsgId_"))
             {
-                regularExpression = regularExpression.Substring(regularExpression.LastIndexOf("_MsgId_") + 7);
+                source = source.Substring(source.LastIndexOf("_MsgId_") + 7);
                 int value;
-                bool convert = int.TryParse(regularExpression, out value);
-                if (convert == true)
+                if (int.TryParse(source, out value))
                 {
-                    AddCloudResourceMessageIdHeader(regularExpression);
+                    AddCloudResourceMessageIdHeader(source);
                 }
             }
         }
@@ -229,12 +228,12 @@ namespace Weltador.Cloud.Downlink.Interface
 
             if (e.Response != null)
             {
-                var httpWebResponseToCast = e.Response as HttpWebResponse;
-                if (httpWebResponseToCast == null) return e;
-                switch (httpWebResponseToCast.StatusCode)
+                var httpWebResponse = e.Response as HttpWebResponse;
+                if (httpWebResponse == null) return e;
+                switch (httpWebResponse.StatusCode)
                 {
                     case HttpStatusCode.Unauthorized:
-                        string errorMessage = httpWebResponseToCast.Headers[WELTADORCloudHttpHeaderFields.CloudAuthorizationErrorHeader];
+                        string errorMessage = httpWebResponse.Headers[WELTADORCloudHttpHeaderFields.CloudAuthorizationErrorHeader];
                         HeaderErrorMessage ca = new HeaderErrorMessage(errorMessage);
                         CloudAuthorizationException.ErrorType type;
                         if (Enum.TryParse<CloudAuthorizationException.ErrorType>(ca.ErrorID, out type))
@@ -246,19 +245,19 @@ namespace Weltador.Cloud.Downlink.Interface
                             return new CloudAuthorizationException(CloudAuthorizationException.ErrorType.Other, ca.Message);
                         }
                     case HttpStatusCode.NotFound:
-                        errorMessage = httpWebResponseToCast.Headers[WELTADORCloudHttpHeaderFields.AppErrorHeader];
+                        errorMessage = httpWebResponse.Headers[WELTADORCloudHttpHeaderFields.AppErrorHeader];
                         HeaderErrorMessage ae = new HeaderErrorMessage(errorMessage);
-                        CloudAppException.ErrorType i;
-                        if (Enum.TryParse<CloudAppException.ErrorType>(ae.ErrorID, out i))
+                        CloudAppException.ErrorType appErrorType;
+                        if (Enum.TryParse<CloudAppException.ErrorType>(ae.ErrorID, out appErrorType))
                         {
-                            return new CloudAppException(i, ae.Message);
+                            return new CloudAppException(appErrorType, ae.Message);
                         }
                         else
                         {
                             return new CloudAppException(CloudAppException.ErrorType.Other, ae.Message);
                         }
                     case HttpStatusCode.InternalServerError:
-                        errorMessage = httpWebResponseToCast.Headers[WELTADORCloudHttpHeaderFields.CloudErrorHeader];
+                        errorMessage = httpWebResponse.Headers[WELTADORCloudHttpHeaderFields.CloudErrorHeader];
                         if (!string.IsNullOrEmpty(errorMessage))
                         {
                             HeaderErrorMessage ci = new HeaderErrorMessage(errorMessage);
@@ -266,7 +265,7 @@ namespace Weltador.Cloud.Downlink.Interface
                         }
                         else
                         {
-                            errorMessage = httpWebResponseToCast.Headers[WELTADORCloudHttpHeaderFields.CloudResourceErrorHeader];
+                            errorMessage = httpWebResponse.Headers[WELTADORCloudHttpHeaderFields.CloudResourceErrorHeader];
                             if (!string.IsNullOrEmpty(errorMessage))
                             {
                                 HeaderErrorMessage cr = new HeaderErrorMessage(errorMessage);

@@ -104,7 +104,7 @@ namespace Weltador.Cloud.ObjectModel
 
         public static string GeneratePresObjectScript(App app)
         {
-            var key = Weltador.Cloud.ObjectModel.Properties.Resources.PresentationObject;
+            var template = Weltador.Cloud.ObjectModel.Properties.Resources.PresentationObject;
             var views = new StringBuilder();
             AddPOViews(views, app, false);
             var viewString = views.ToString();
@@ -113,13 +113,12 @@ namespace Weltador.Cloud.ObjectModel
             AddPOVMethods(methods, app, false);
             var methodString = methods.ToString();
 
-            var result = String.Format(key, viewString, methodString);
-            return result;
+            return String.Format(template, viewString, methodString);
         }
 
         public static string GenerateRoleScript(App app, ApplicationVersion applicationVersion)
         {
-            var key = Weltador.Cloud.ObjectModel.Properties.Resources.RoleScript;
+            var template = Weltador.Cloud.ObjectModel.Properties.Resources.RoleScript;
             var roleName = String.Format("TOUCHAPP_{0}", app.Name.Replace(' ', '_')).ToUpper();
             var info = String.Format("Role grant for the TouchApp: {0}. Generated from Cloud Resource Version: {1}.", app.Name, app.Version, applicationVersion.ToString());
 
@@ -155,8 +154,7 @@ namespace Weltador.Cloud.ObjectModel
             AddActivities(objects, app, false, applicationVersion);
             objects.Append(Environment.NewLine);
 
-            var result = String.Format(key, roleName, applicationVersion.ToString(), info, objects.ToString());
-            return result;
+            return String.Format(template, roleName, applicationVersion.ToString(), info, objects.ToString());
         }
 
 #endregion

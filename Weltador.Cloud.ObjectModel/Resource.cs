@@ -147,8 +147,8 @@ namespace Weltador.Cloud.ObjectModel
         public Resource()
         {
             DynamicFields = new Dictionary<string, Object>();
-            bool lockWasTaken = false;
-            bool lockWasTaken2 = false;
+            bool cacheLockTaken = false;
+            bool metaDataLockTaken = false;
             // One thread fills a type's metadata; the others wait for it, and read the cache only under the lock.
             lock (metaDataCache)
             {
@@ -156,7 +156,7 @@ namespace Weltador.Cloud.ObjectModel
                 {
                     try
                     {
-                        Monitor.Enter(metaDataCache, ref lockWasTaken);
+                        Monitor.Enter(metaDataCache, ref cacheLockTaken);
                         if (!metaDataCache.TryGetValue(GetType(), out metaData))
                         {
                             metaData = new MetaData();
@@ -165,7 +165,7 @@ namespace Weltador.Cloud.ObjectModel
                     }
                     finally
                     {
-                        if (lockWasTaken)
+                        if (cacheLockTaken)
                         {
                             Monitor.Exit(metaDataCache);
                         }
@@ -174,7 +174,7 @@ namespace Weltador.Cloud.ObjectModel
                     {
                         try
                         {
-                            Monitor.Enter(metaData, ref lockWasTaken2);
+                            Monitor.Enter(metaData, ref metaDataLockTaken);
                             if (metaData.reflectedFieldCache == null)
                             {
                                 metaData.reflectedFieldCache = new List<Pair<PropertyInfo, FieldAttribute>>();
@@ -187,7 +187,7 @@ namespace Weltador.Cloud.ObjectModel
                         }
                         finally
                         {
-                            if (lockWasTaken2)
+                            if (metaDataLockTaken)
                             {
                                 Monitor.Exit(metaData);
                             }
@@ -287,12 +287,12 @@ namespace Weltador.Cloud.ObjectModel
             }
 
             properties = GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
-            foreach (var parameterAttribute in properties)
+            foreach (var property in properties)
             {
-                ParameterAttribute[] parameters = (ParameterAttribute[]) parameterAttribute.GetCustomAttributes(typeof(ParameterAttribute), true);
+                ParameterAttribute[] parameters = (ParameterAttribute[]) property.GetCustomAttributes(typeof(ParameterAttribute), true);
                 if (parameters.Length > 0)
                 {
-                    metaData.reflectedParameterCache.Add(new Pair<PropertyInfo, ParameterAttribute>(parameterAttribute, parameters[0]));
+                    metaData.reflectedParameterCache.Add(new Pair<PropertyInfo, ParameterAttribute>(property, parameters[0]));
                 }
             }
         }
@@ -474,8 +474,7 @@ namespace Weltador.Cloud.ObjectModel
                         }
                         else if (inDate.Kind == DateTimeKind.Unspecified)
                         {
-                            DateTime outDate = new DateTime(inDate.Ticks, DateTimeKind.Utc);
-                            v = outDate;
+                            v = new DateTime(inDate.Ticks, DateTimeKind.Utc);
                         }
                     }
 
@@ -533,8 +532,7 @@ namespace Weltador.Cloud.ObjectModel
                     }
                     else if (inDate.Kind == DateTimeKind.Unspecified)
                     {
-                        DateTime outDate = new DateTime(inDate.Ticks, DateTimeKind.Utc);
-                        v = outDate;
+                        v = new DateTime(inDate.Ticks, DateTimeKind.Utc);
                     }
                 }
                 serializationMap.Add(item.Key, v);
@@ -826,8 +824,7 @@ namespace Weltador.Cloud.ObjectModel
 
         protected Stream GetFtsFile(string fileName, string ticket)
         {
-            Stream result = mCustomerServer.GetFtsFile(fileName, ticket);
-            return result;
+            return mCustomerServer.GetFtsFile(fileName, ticket);
         }
 
         protected void PutFtsFile(string fileName, Stream data, string ticket)
