@@ -41,8 +41,7 @@ namespace Weltador.Cloud.Scripting.Execution
         /// <returns>Formatted message.</returns>
         internal static String FormatExceptionMessage(Exception e)
         {
-            String message = e.GetBaseException().Message;
-            return message;
+            return e.GetBaseException().Message;
         }
 
         /// <summary>
@@ -124,9 +123,8 @@ namespace Weltador.Cloud.Scripting.Execution
         private void AddServerException(ExecutionContext ec, ServerException.StatusType type, String message)
         {
             ServerException serverException = new ServerException(mCall, type, message);
-            ServerBase _serverException_ = serverException;
 
-            ec.ServerCommands.AddServerCall(_serverException_);
+            ec.ServerCommands.AddServerCall(serverException);
         }
 
         protected virtual void Execute(ExecutionContext ec)

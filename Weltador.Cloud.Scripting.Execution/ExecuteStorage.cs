@@ -160,8 +160,7 @@ namespace Weltador.Cloud.Scripting.Execution
         /// instead of Result...
         public void UpdateStorageWith(FndBindVariable bindVariable)
         {
-            object o = TypeConverter.Convert(bindVariable);
-            UpdateStorageWith(o);
+            UpdateStorageWith(TypeConverter.Convert(bindVariable));
         }
 
         private StorageNamedLiteral Dereference(ExecutionContext ec, StorageResultSetReference resultSetRef)
@@ -194,8 +193,7 @@ namespace Weltador.Cloud.Scripting.Execution
                 }
 
                 object value = resultSet[resultSetRef.Row][resultSetRef.Col];
-                StorageNamedLiteral snl = new StorageNamedLiteral(resultSetRef.Name, value);
-                return snl;
+                return new StorageNamedLiteral(resultSetRef.Name, value);
             }
             throw new ScriptExecutionException("Could not dereference variable: " + resultSetRef.Name);
         }
