@@ -134,8 +134,7 @@ namespace Weltador.Cloud.Uplink.Service
                 {
                     case DialogResult.Abort:
                         {
-                            var exc = new InstallException(message, e);
-                            throw exc;
+                            throw new InstallException(message, e);
                         }
                     case DialogResult.Retry:
                         {
@@ -166,8 +165,7 @@ namespace Weltador.Cloud.Uplink.Service
                 {
                     case DialogResult.Abort:
                         {
-                            var exc = new InstallException(message);
-                            throw exc;
+                            throw new InstallException(message);
                         }
                     case DialogResult.Retry:
                         {
@@ -184,9 +182,9 @@ namespace Weltador.Cloud.Uplink.Service
             {
                 TransactedInstaller ti = new TransactedInstaller();
 
-                UplinkServiceInstaller tts = new UplinkServiceInstaller();
-                tts.WELTADORUplinkServiceInstaller.ServiceName = serviceName;
-                ti.Installers.Add(tts);
+                UplinkServiceInstaller serviceInstaller = new UplinkServiceInstaller();
+                serviceInstaller.WELTADORUplinkServiceInstaller.ServiceName = serviceName;
+                ti.Installers.Add(serviceInstaller);
 
                 var exePath = Path.Combine(string.Format("/assemblypath={0}", targetDir), UplinkService.ServiceExeName);
                 string[] cmdline = { exePath };
@@ -203,8 +201,7 @@ namespace Weltador.Cloud.Uplink.Service
                 {
                     case DialogResult.Abort:
                         {
-                            var exc = new InstallException(message, e);
-                            throw exc;
+                            throw new InstallException(message, e);
                         }
                     case DialogResult.Retry:
                         {
@@ -237,8 +234,7 @@ namespace Weltador.Cloud.Uplink.Service
                 {
                     case DialogResult.Abort:
                         {
-                            var exc = new InstallException(message, e);
-                            throw exc;
+                            throw new InstallException(message, e);
                         }
                     case DialogResult.Retry:
                         {

@@ -16,9 +16,9 @@ namespace Weltador.Cloud.Uplink.Service
         private const string SERVICE_NAME_EXE = "EvleFen.exe";
 
         private const string SERVICE_NAME_PREFIX = "EvleFen";
-        private const string SREVICE_NAME_FORMAT = SERVICE_NAME_PREFIX + " - {0}";
+        private const string SERVICE_NAME_FORMAT = SERVICE_NAME_PREFIX + " - {0}";
 
-        private const string SREVICE_DISPLAY_NAME_FORMAT = "WELTADOR Cloud Uplink Service - {0}";
+        private const string SERVICE_DISPLAY_NAME_FORMAT = "WELTADOR Cloud Uplink Service - {0}";
 
         private EventLog mEventLog;
 
@@ -50,12 +50,12 @@ namespace Weltador.Cloud.Uplink.Service
 
         public static string FormatServiceName(string instanceName)
         {
-            return string.Format(SREVICE_NAME_FORMAT, instanceName);
+            return string.Format(SERVICE_NAME_FORMAT, instanceName);
         }
 
         public static string FormatServiceDisplayName(string instanceName)
         {
-            return string.Format(SREVICE_DISPLAY_NAME_FORMAT, instanceName);
+            return string.Format(SERVICE_DISPLAY_NAME_FORMAT, instanceName);
         }
 
         public UplinkService()

@@ -98,8 +98,7 @@ namespace Weltador.Cloud.Uplink.ServiceManager
 
       private ServiceController GetSelectedService()
       {
-         ServiceController sc = (ServiceController)listViewServices.SelectedItems[0].Tag;
-         return sc;
+         return (ServiceController)listViewServices.SelectedItems[0].Tag;
       }
 
       #region Create / Remove instance
@@ -164,10 +163,10 @@ namespace Weltador.Cloud.Uplink.ServiceManager
 
             // Create the short name for this instance that is contained within the full name.
             int dotPositionOfIns = instanceName.IndexOf('.');
-            string shortOldInsName = (dotPositionOfIns > 0) ? instanceName.Substring(0, dotPositionOfIns) : instanceName;
+            string shortInstanceName = (dotPositionOfIns > 0) ? instanceName.Substring(0, dotPositionOfIns) : instanceName;
 
             // Set the Uplink URL to http://<Hostname>/<InstanceName>
-            cfg.UplinkURL = string.Format("http://{0}/{1}/", fqhn, shortOldInsName);
+            cfg.UplinkURL = string.Format("http://{0}/{1}/", fqhn, shortInstanceName);
 
             string serviceName = UplinkService.FormatServiceName(instanceName);
             string serviceDisplayName = UplinkService.FormatServiceDisplayName(instanceName);
@@ -295,16 +294,16 @@ namespace Weltador.Cloud.Uplink.ServiceManager
 
       #region Restart services
 
-      private void MonitorRestart(Object obj)
+      private void MonitorRestart(Object state)
       {
          // The timer ticks on a pool thread: the list view is the UI thread's.
          if (InvokeRequired)
          {
-            Invoke(new TimerCallback(MonitorRestart), obj);
+            Invoke(new TimerCallback(MonitorRestart), state);
             return;
          }
 
-         ServiceController s = new ServiceController((string)obj);
+         ServiceController s = new ServiceController((string)state);
 
          if (s.Status == ServiceControllerStatus.Stopped)
          {
@@ -320,11 +319,11 @@ namespace Weltador.Cloud.Uplink.ServiceManager
          RefreshServiceList();
       }
 
-      private void MonitorRestartAll(Object obj)
+      private void MonitorRestartAll(Object state)
       {
          if (InvokeRequired)
          {
-            Invoke(new TimerCallback(MonitorRestartAll), obj);
+            Invoke(new TimerCallback(MonitorRestartAll), state);
             return;
          }
 
@@ -569,7 +568,7 @@ namespace Weltador.Cloud.Uplink.ServiceManager
          {
             // Make a new configuration from the one the user specified to avoid handling 
             // the sharing of data with frmInstanceConfiguration
-            UplinkConfiguration cfg2 = new UplinkConfiguration((IUplinkConfiguration)cfg);
+            UplinkConfiguration cfg2 = new UplinkConfiguration(cfg);
             ConfigureInstanceCB cb = new ConfigureInstanceCB(ConfigureInstance);
             cb.BeginInvoke(sc, cfg2, configFile, new AsyncCallback(EndConfigure), cb);
          }
