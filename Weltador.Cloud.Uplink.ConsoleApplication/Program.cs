@@ -82,7 +82,7 @@ namespace Weltador.Cloud.Uplink.ConsoleApplication
          {
             string logFile = !string.IsNullOrEmpty(cfgFile) ?
                                  Path.ChangeExtension(cfgFile, ".log") :
-                                 "GalraFen.log";
+                                 "UplinkServer.log";
             var fileListener = new TextWriterTraceListener(File.CreateText(logFile));
             Trace.Listeners.Add(fileListener);
             Trace.AutoFlush = true;
