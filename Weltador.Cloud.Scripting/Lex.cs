@@ -216,7 +216,7 @@ namespace Weltador.Cloud.Scripting {
 						if (Char.IsLetter(mScript[mPos])) {
 							mValue = "" + mScript[mPos];
 							mPos++;
-							while (Char.IsLetterOrDigit(mScript[mPos]) || (mScript[mPos] == '_')) {
+							while (mPos < mScript.Length && (Char.IsLetterOrDigit(mScript[mPos]) || (mScript[mPos] == '_'))) {
 								mValue += mScript[mPos];
 								mPos++;
 							}
@@ -271,6 +271,9 @@ namespace Weltador.Cloud.Scripting {
 									mValue = "";
 									mPos++;
 									int new_pos = mScript.IndexOf("\n", mPos, mScript.Length - mPos);
+									if (new_pos < mPos) {
+										throw new ScriptParseException("New Line character not found when parsing AUTH_TOKEN value");
+									}
 									mValue = mScript.Substring(mPos, new_pos - mPos);
 									mPos = new_pos;
 									return TOK_AUTH_TOKEN;
@@ -315,15 +318,15 @@ namespace Weltador.Cloud.Scripting {
 						} else if (Char.IsNumber(mScript[mPos])) {
 							mValue = "" + mScript[mPos];
 							mPos++;
-							while (Char.IsNumber(mScript[mPos])) {
+							while (mPos < mScript.Length && Char.IsNumber(mScript[mPos])) {
 								mValue += mScript[mPos];
 								mPos++;
 							}
-							if (mScript[mPos]=='.') {
+							if (mPos < mScript.Length && mScript[mPos]=='.') {
 								mValue += mScript[mPos];
 								mPos++;
-								if (Char.IsNumber(mScript[mPos])) {
-									while (Char.IsNumber(mScript[mPos])) {
+								if (mPos < mScript.Length && Char.IsNumber(mScript[mPos])) {
+									while (mPos < mScript.Length && Char.IsNumber(mScript[mPos])) {
 										mValue += mScript[mPos];
 										mPos++;
 									}

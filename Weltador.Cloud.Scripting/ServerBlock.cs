@@ -89,13 +89,20 @@ namespace Weltador.Cloud.Scripting {
          if (value == null) {
             Trace.TraceError(string.Format("SetBindVariable called with null value for parameter '{0}'", name));
          }
+         foreach (var sStorage in mParameters) {
+            StorageNamedLiteral snl = sStorage.Storage as StorageNamedLiteral;
+            if (snl != null && snl.Name == name) {
+               sStorage.Storage = new StorageNamedLiteral(name, value);
+               return;
+            }
+         }
          mParameters.Add(new ServerStorage(new StorageNamedLiteral(name, value)));
       }
 
       private object GetLiteralValue(string name) {
          foreach (var sStorage in mParameters) {
             StorageNamedLiteral snl = sStorage.Storage as StorageNamedLiteral;
-            if (snl.Name == name) {
+            if (snl != null && snl.Name == name) {
                return snl.Value;
             }
          }

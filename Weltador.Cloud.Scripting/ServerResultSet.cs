@@ -55,7 +55,7 @@ namespace Weltador.Cloud.Scripting
 
 		public Type GetColumnType(int columnIndex)
 		{
-			if (columnIndex < 0 || columnIndex > mColumnCount)
+			if (columnIndex < 0 || columnIndex >= mColumnCount)
 			{
 				return null;
 			}
@@ -92,7 +92,15 @@ namespace Weltador.Cloud.Scripting
 				}
 				else
 				{
-					mRowset[rowNo].Insert(mColumnNames[columnName], value);
+					if (row == null)
+					{
+						row = mRowset[rowNo] = new List<object>();
+					}
+					while (row.Count < mColumnNames[columnName])
+					{
+						row.Add(null);
+					}
+					row.Insert(mColumnNames[columnName], value);
 				}
 			}
 		}
@@ -209,7 +217,7 @@ namespace Weltador.Cloud.Scripting
 					else if (col is ServerResultSet)
 					{
 						var s = (col as ServerResultSet).ToScript(false);
-						s.Trim();
+						s = s.Trim();
 						s = s.Replace("\t", "");
 						s = s.Replace(Environment.NewLine, " ");
 						sw.Write(space + s);

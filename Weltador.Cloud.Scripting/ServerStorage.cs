@@ -22,7 +22,7 @@ namespace Weltador.Cloud.Scripting {
 			} else if (obj is StorageResultSetReference) {
 				mStorage = obj as StorageResultSetReference;
 			} else if (obj is StorageLiteral) {
-				mStorage = new StorageLiteral(obj);
+				mStorage = obj as StorageLiteral;
 			} else {
 				if (StorageBase.IsValidStorageType(obj)) {
 					mStorage = new StorageLiteral(obj);

@@ -338,18 +338,18 @@ namespace Weltador.Cloud.Scripting
                         {
                             mValue.Append(mScriptChunk[mPos]);
                             MoveForward();
-                            while (char.IsNumber(mScriptChunk[mPos]))
+                            while (CanRead() && char.IsNumber(mScriptChunk[mPos]))
                             {
                                 mValue.Append(mScriptChunk[mPos]);
                                 MoveForward();
                             }
-                            if (mScriptChunk[mPos] == '.')
+                            if (CanRead() && mScriptChunk[mPos] == '.')
                             {
                                 mValue.Append(mScriptChunk[mPos]);
                                 MoveForward();
-                                if (char.IsNumber(mScriptChunk[mPos]))
+                                if (CanRead() && char.IsNumber(mScriptChunk[mPos]))
                                 {
-                                    while (char.IsNumber(mScriptChunk[mPos]))
+                                    while (CanRead() && char.IsNumber(mScriptChunk[mPos]))
                                     {
                                         mValue.Append(mScriptChunk[mPos]);
                                         MoveForward();
@@ -389,8 +389,10 @@ namespace Weltador.Cloud.Scripting
             if (end > mScriptChunk.Length)
             {
                 string chunk = mScriptChunk.Substring(start, mScriptChunk.Length - start);
+                string unread = mScriptChunk.Substring(mPos);
                 if (GetNextChunk())
-                    chunk += GetSnippet(snippetSize - chunk.Length);
+                    chunk += GetSnippet(snippetSize - unread.Length);
+                mScriptChunk = unread + mScriptChunk;
                 return chunk;
             }
             return mScriptChunk.Substring(start, end - start);
