@@ -31,7 +31,8 @@ namespace Weltador.Cloud.Scripting.Execution
                 foreach (String parameter in parameters)
                 {
                     String[] pair = parameter.Split('=');
-                    conn.ApplicationContext.Add(pair[0], pair[1]);
+                    if (pair[0].Length > 0)
+                        conn.ApplicationContext.Add(pair[0], pair.Length > 1 ? pair[1] : "");
                 }
             }
         }

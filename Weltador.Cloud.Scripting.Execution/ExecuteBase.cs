@@ -106,6 +106,10 @@ namespace Weltador.Cloud.Scripting.Execution
                 ec.AuthenticationFailed();
                 AddServerException(ec, ServerException.StatusType.Security, FormatExceptionMessage(securityException));
             }
+            catch (ExecutionAbortException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 String message = FormatExceptionMessage(e);
