@@ -535,7 +535,7 @@ namespace Weltador.Cloud.ObjectModel
                         v = new DateTime(inDate.Ticks, DateTimeKind.Utc);
                     }
                 }
-                serializationMap.Add(item.Key, v);
+                serializationMap[item.Key] = v;
             }
 
             return serializationMap;
@@ -683,6 +683,7 @@ namespace Weltador.Cloud.ObjectModel
             if (!string.IsNullOrEmpty(result))
             {
                 RawJsonText = result;
+                mJsonObject = null;
                 JsonConvert.PopulateObject(result, this, GetSerializerSettings());
             }
         }
