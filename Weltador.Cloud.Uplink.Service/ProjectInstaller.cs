@@ -206,6 +206,7 @@ namespace Weltador.Cloud.Uplink.Service
                     case DialogResult.Retry:
                         {
                             StopServices(targetDir);
+                            RemoveService(serviceName, targetDir);
                         }
                         break;
                 }
