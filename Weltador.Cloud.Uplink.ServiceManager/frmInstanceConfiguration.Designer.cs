@@ -258,6 +258,7 @@ namespace Weltador.Cloud.Uplink.ServiceManager
             // 
             // numFtsTimeout
             // 
+            this.numFtsTimeout.DecimalPlaces = 1;
             this.numFtsTimeout.Increment = new decimal(new int[] {
             5,
             0,

@@ -112,7 +112,7 @@ namespace Weltador.Cloud.Uplink.ServiceManager
             ti.Uninstall(null);
 
             // Delete the configuration file.
-            FileInfo fi = new FileInfo(serviceName + ".xml");
+            FileInfo fi = new FileInfo(Path.Combine(executionPath, serviceName + ".xml"));
             fi.Delete();
          }
          catch (Exception ex)
@@ -177,7 +177,7 @@ namespace Weltador.Cloud.Uplink.ServiceManager
 
             // Create the configuration file
             XmlSerializer xs = new XmlSerializer(typeof(UplinkConfiguration));
-            FileStream fs = new FileStream(serviceName + ".xml", FileMode.CreateNew);
+            FileStream fs = new FileStream(Path.Combine(executionPath, serviceName + ".xml"), FileMode.CreateNew);
             xs.Serialize(fs, cfg);
             fs.Close();
 
@@ -212,6 +212,7 @@ namespace Weltador.Cloud.Uplink.ServiceManager
                imagePath = imagePath + string.Format(" \"{0}.xml\"", serviceName);
                rkeyServiceRoot.SetValue("ImagePath", imagePath, RegistryValueKind.ExpandString);
             }
+            rkeyServiceRoot.Close();
          }
          catch
          {
@@ -502,6 +503,7 @@ namespace Weltador.Cloud.Uplink.ServiceManager
                serviceRestartTimer.Dispose();
                serviceRestartTimer = null;
             }
+            restarting = true;
             serviceRestartTimer = new System.Threading.Timer(new TimerCallback(MonitorRestart), sc.ServiceName, 1000, 1000);
          }
          catch (Exception ex)
@@ -532,6 +534,7 @@ namespace Weltador.Cloud.Uplink.ServiceManager
                serviceRestartTimer.Dispose();
                serviceRestartTimer = null;
             }
+            restarting = true;
             serviceRestartTimer = new System.Threading.Timer(new TimerCallback(MonitorRestartAll), null, 1000, 1000);
          }
          catch (Exception ex)
